@@ -41,5 +41,18 @@ namespace GarlaVan
             get;
             set;
         }
+        /// <summary>
+        /// 应用名和当前版本，不来自服务器：GalveRio 在显示 UpdateTip 前填写
+        /// </summary>
+        public string Name
+        {
+            get;
+            set;
+        }
+        public double CurrentVersion
+        {
+            get;
+            set;
+        }
     }
 }

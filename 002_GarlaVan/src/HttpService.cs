@@ -96,9 +96,9 @@ namespace GarlaVan
         }
 
         /// <summary>
-        /// Must be assigned before use; GetCookie throws on a null container.
+        /// The cookie store of every GET and POST here, created once for the process.
         /// </summary>
-        public static CookieContainer CookiesContainer;
+        public static CookieContainer CookiesContainer = new CookieContainer();
 
         // Helper method to get all cookies from a cookie container
         private static List<Cookie> GetAllCookies(CookieContainer container)

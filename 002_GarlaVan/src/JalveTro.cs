@@ -3,16 +3,22 @@
  * to register a key combination under a new numeric id, then stores the callback under that id in
  * a static dictionary. ProcessHotKey later looks that id up when the window's hot-key message
  * arrives. The id counter and the handler table are static, so every window in the process shares
- * them.
+ * them. GetWindowInfo reads the title of the foreground window.
  */
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Windows.Forms;
 
 
 namespace GarlaVan
 {
+    /// <summary>
+    /// 热键回调：热键触发时无参调用
+    /// </summary>
+    public delegate void HotKeyCallBackHanlder();
+
     /// <summary>
     /// 窗口系统
     /// </summary>
@@ -59,6 +65,12 @@ namespace GarlaVan
 
         [DllImport("user32.dll", EntryPoint = "UnregisterHotKey")]
         private static extern bool UnregisterHotKey(IntPtr hWnd, int id);
+
+        [DllImport("user32.dll", EntryPoint = "GetForegroundWindow")]
+        private static extern IntPtr GetForegroundWindow();
+
+        [DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)]
+        private static extern int GetWindowText(IntPtr hWnd, StringBuilder text, int maxCount);
 
         /// <summary>
         /// 注册热键
@@ -126,12 +138,14 @@ namespace GarlaVan
 
 
         /// <summary>
-        /// 取前台窗口
+        /// 取前台窗口的标题（Win32 GetForegroundWindow + GetWindowText）；没有前台窗口或无标题时为空串
         /// </summary>
         /// <returns><c>System.String</c></returns>
         public static string GetWindowInfo()
         {
-            return null;
+            StringBuilder title = new StringBuilder(512);
+            GetWindowText(GetForegroundWindow(), title, title.Capacity);
+            return title.ToString();
         }
 
     }

@@ -3,9 +3,9 @@
  * GenerateRandomString makes the text. CreateImageCode paints it over a random two-colour gradient
  * with optional random lines, and CreateImageOnPage passes the result through TwistImage's sine
  * shift and outlines an ellipse on it. KiRotate turns a bitmap around a pivot taken from
- * GetRotatedBounds, and ShowValidationCode builds a seeded gradient bitmap. Every drawing method
- * reads the shared settings in the fields, so Fonts, Colors and BackgroundColor must be set before
- * any image method is called.
+ * GetRotatedBounds, and ShowValidationCode builds a seeded gradient bitmap. getCurrCode returns the
+ * last code CreateVerifyCode made. Every drawing method reads the shared settings in the fields, so
+ * Fonts, Colors and BackgroundColor must be set before any image method is called.
  */
 using System;
 using System.Drawing;
@@ -254,7 +254,7 @@ namespace GarlaVan
         }
         /// <summary>
         /// Builds codeLen characters from a cryptographic generator; a codeLen of 0 or less gives
-        /// an empty string.
+        /// an empty string. The code is kept for getCurrCode.
         /// </summary>
         public string CreateVerifyCode(int codeLen)
         {
@@ -299,6 +299,7 @@ namespace GarlaVan
                     checkCode += ret;
                 }
             }
+            currCode = checkCode;
             return checkCode;
         }
         public string CreateVerifyCode()
@@ -594,7 +595,7 @@ namespace GarlaVan
         }
 
         /// <summary>  
-        /// 获取当前验证码.  
+        /// 获取当前验证码：最近一次 CreateVerifyCode 生成的验证码（之前为 null）.  
         /// </summary>  
         public string getCurrCode()
         {

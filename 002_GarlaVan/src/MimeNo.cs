@@ -1,13 +1,15 @@
 /*
  * Converts loosely typed values to bytes, strings, numbers and dates. Each conversion has a
- * two-argument form taking a value named dadd, which the Object2Int and Object2Long overloads show
- * is a fallback (0 by default). Each also has a one-argument form that forwards to it with the
- * type's zero or an empty string, so both forms always give the same result for the same object.
- * As shown, every two-argument form returns a constant: null for the byte, object and string
- * forms, and zero for the numeric ones. The date helpers are private instance methods, so they can
- * only be reached from inside an instance of the class.
+ * two-argument form taking a fallback named dadd, returned when the value is null (or DBNull) or its
+ * text can't be parsed as the target type. Each also has a one-argument form that forwards to it
+ * with the type's zero or an empty string. ObjectToByte and ByteToObject round-trip a serializable
+ * object through BinaryFormatter. The date helpers are private instance methods, so they can only
+ * be reached from inside an instance of the class.
  */
 using System;
+using System.Globalization;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 
 namespace GarlaVan
 {
@@ -23,8 +25,12 @@ namespace GarlaVan
         /// <returns>System.Byte[].</returns>
         public static byte[] ObjectToByte(object obj)
         {
-            // Returns null for any object, including null.
-            return null;
+            // The object must be [Serializable]; otherwise SerializationException is thrown.
+            using (MemoryStream ms = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(ms, obj);
+                return ms.ToArray();
+            }
         }
 
         /// <summary>
@@ -34,9 +40,11 @@ namespace GarlaVan
         /// <returns>System.Object.</returns>
         public static object ByteToObject(byte[] bytes)
         {
-            // Returns null for any byte array, so a round trip through ObjectToByte and
-            // ByteToObject yields null.
-            return null;
+            // Reverses ObjectToByte, giving back an equal copy of the object.
+            using (MemoryStream ms = new MemoryStream(bytes))
+            {
+                return new BinaryFormatter().Deserialize(ms);
+            }
         }
 
         /// <summary>
@@ -58,9 +66,9 @@ namespace GarlaVan
         /// <returns>System.String.</returns>
         public static string Object2String(object obj, string dadd)
         {
-            // Returns null for every input, whatever dadd is; callers expecting a string must
-            // check for null.
-            return null;
+            // dadd for null or DBNull, else the object's ToString().
+            if (obj == null || obj is DBNull) return dadd;
+            return obj.ToString();
         }
 
         /// <summary>
@@ -78,8 +86,9 @@ namespace GarlaVan
         /// <returns>System.Int32.</returns>
         public static int Object2Int(object obj, int dadd)
         {
-            // Returns 0 for every obj and dadd, so Object2Int(x, 5) is 0 as well.
-            return 0;
+            // The object's text must be a whole number in range, e.g. "12"; "1.5" or "abc" give dadd.
+            int value;
+            return int.TryParse(Object2String(obj, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : dadd;
         }
 
 
@@ -92,8 +101,9 @@ namespace GarlaVan
         /// <returns>System.Int64.</returns>
         public static long Object2Long(object obj, long dadd)
         {
-            // Returns 0 for every obj and dadd.
-            return 0;
+            // Same rule as Object2Int, with the long range.
+            long value;
+            return long.TryParse(Object2String(obj, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : dadd;
         }
 
         /// <summary>
@@ -115,8 +125,9 @@ namespace GarlaVan
         /// <returns>System.Single.</returns>
         public static float Object2Float(object obj, float dadd)
         {
-            // Returns 0f for every input.
-            return 0f;
+            // The text is parsed with '.' as the decimal point whatever the culture.
+            float value;
+            return float.TryParse(Object2String(obj, null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : dadd;
         }
 
         /// <summary>
@@ -138,8 +149,8 @@ namespace GarlaVan
         /// <returns>System.Double.</returns>
         public static double Object2Double(object obj, double dadd)
         {
-            // Returns 0d for every input.
-            return 0d;
+            double value;
+            return double.TryParse(Object2String(obj, null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : dadd;
         }
 
         /// <summary>
@@ -158,8 +169,12 @@ namespace GarlaVan
         /// Object转DateTime
         /// </summary>
         /// <param name="dStr">The d string.</param>
-        /// <returns>DateTime.</returns>
-        private DateTime Object2DateTime(string dStr) { return new DateTime(); }
+        /// <returns>DateTime; DateTime.MinValue when dStr is not a date.</returns>
+        private DateTime Object2DateTime(string dStr)
+        {
+            DateTime value;
+            return DateTime.TryParse(dStr, out value) ? value : DateTime.MinValue;
+        }
 
         /// <summary>
         /// Date转10位时间戳
@@ -168,9 +183,8 @@ namespace GarlaVan
         /// <returns>System.Int32.</returns>
         private int DateTime2TimeStamp(DateTime d)
         {
-            // Returns 0 for every date; the int return type holds the seconds-based value the
-            // summary describes.
-            return 0;
+            // Seconds since the Unix epoch for a local time, through RenroTia's millisecond count.
+            return (int)(RenroTia.ConvertDateTimeToLong(d) / 1000);
         }
     }
 }

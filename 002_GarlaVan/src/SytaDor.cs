@@ -1,16 +1,20 @@
 /*
  * Reads and writes row data as XML, with each row held as a Hashtable and a whole table as a
- * List<Hashtable>. readXml takes a file path and readXmlStr takes the XML text itself; both also
- * take the root element's name. ReadXML is the private string-based variant, taking only the text,
- * the decrypt flag and the key. WriteXml and CreateEmptyXml produce files from a path and a root
- * name. On the read side, needDecrypt and key go together, and so do needEncrypt and key on the
- * write side. The key defaults to null, so it only needs to be passed when the flag is true.
+ * List<Hashtable>. A row is one child element of the root, its fields are the element's attributes.
+ * readXml takes a file path and readXmlStr takes the XML text itself; both find the element named
+ * rootName (an empty list when there is none) and read its rows through ReadXML, the private
+ * variant that reads the rows under the document element. WriteXml and CreateEmptyXml write a
+ * UTF-8 file from a path and a root name. With needEncrypt every attribute value is encrypted with
+ * key through YSFile.EncryptString (Base64 text); needDecrypt with the same key reverses it. The key
+ * defaults to null, so it only needs to be passed when the flag is true.
  */
 #region using
 
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using System.Xml;
 #endregion
 
@@ -20,7 +24,7 @@ namespace GarlaVan
     ///	Xml数据表类处理
     ///* 用Hashtable做为一行数据存储的载体
     ///* 读取Xml时，仅能读取List
-    ///* 当XmlElement中存在只带标签名，没有标签值的对象时，将无法读取该Element下的数据。
+    ///* 当XmlElement中存在只带标签名，没有标签值（属性）的对象时，该Element不算一行，跳过。
 
     /// PS. 标准构造的Xml内容
     /// <RootName>
@@ -51,9 +55,8 @@ namespace GarlaVan
         /// <returns>List&lt;Hashtable&gt;.</returns>
         public static List<Hashtable> readXml(string xmlPath, string rootName, bool needDecrypt = false, string key = null)
         {
-            // Returns null for every path and root name, so callers must check for null before
-            // iterating the result.
-            return null;
+            // A missing file or malformed XML throws.
+            return readXmlStr(File.ReadAllText(xmlPath, Encoding.UTF8), rootName, needDecrypt, key);
         }
 
         ///<summary>
@@ -61,9 +64,14 @@ namespace GarlaVan
         ///</summary>
         public static List<Hashtable> readXmlStr(string xmlStr, string rootName, bool needDecrypt = false, string key = null)
         {
-            // Same contract as readXml but with the XML supplied as a string, and likewise null
-            // for every input.
-            return null;
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xmlStr);
+            XmlNode root = doc.GetElementsByTagName(rootName)[0];
+            if (root == null)
+            {
+                return new List<Hashtable>();
+            }
+            return ReadXML(root.OuterXml, needDecrypt, key);
         }
 
         /// <summary>
@@ -71,8 +79,24 @@ namespace GarlaVan
         /// </summary>
         private static List<Hashtable> ReadXML(string xmlString, bool needDecrypt, string key)
         {
-            // Returns null whatever the input.
-            return null;
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xmlString);
+            List<Hashtable> list = new List<Hashtable>();
+            foreach (XmlNode node in doc.DocumentElement.ChildNodes)
+            {
+                if (!(node is XmlElement) || node.Attributes.Count == 0)
+                {
+                    continue;
+                }
+                Hashtable row = new Hashtable();
+                foreach (XmlAttribute attr in node.Attributes)
+                {
+                    // A wrong key ends in a CryptographicException.
+                    row[attr.Name] = needDecrypt ? YSFile.DecryptString(attr.Value, key) : attr.Value;
+                }
+                list.Add(row);
+            }
+            return list;
         }
 
         #endregion
@@ -98,18 +122,46 @@ namespace GarlaVan
         /// <returns><c>true</c> if XXXX, <c>false</c> otherwise.</returns>
         public static bool WriteXml(string xmlPath, List<Hashtable> list, string rootName, bool needEncrypt = false, string key = null)
         {
-            // Returns true for any list, path or flags, so the result cannot tell a caller whether
-            // anything was written.
-            return true; 
+            // Replaces any file at xmlPath; false when writing fails (e.g. a missing folder, a field
+            // name that is no XML name, or needEncrypt without a key).
+            try
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
+                XmlElement rootNode = doc.CreateElement(rootName);
+                doc.AppendChild(rootNode);
+                SolveXmlDocument(doc, rootNode, list, needEncrypt, key);
+                doc.Save(xmlPath);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
 
         ///<summary>
-        ///	向 <XmlDocument> 添加 List<Hashtable> 集合
+        ///	向 <XmlDocument> 添加 List<Hashtable> 集合：每行一个 RowName 元素，字段为属性（null 值写成空串）
         ///</summary>
         private static void SolveXmlDocument(XmlDocument newDoc, XmlElement rootNode, List<Hashtable> list, bool needEncrypt, string key)
          {
+            foreach (Hashtable row in list)
+            {
+                XmlElement element = newDoc.CreateElement(RowName);
+                foreach (DictionaryEntry field in row)
+                {
+                    string value = field.Value == null ? "" : field.Value.ToString();
+                    element.SetAttribute(field.Key.ToString(), needEncrypt ? YSFile.EncryptString(value, key) : value);
+                }
+                rootNode.AppendChild(element);
+            }
         }
+
+        /// <summary>
+        /// 写入时每行元素的标签名（见类注释的标准格式）；读取时不看标签名
+        /// </summary>
+        private const string RowName = "Element";
 
         #endregion
 
@@ -128,9 +180,8 @@ namespace GarlaVan
         /// <returns>System.String.</returns>
         public static string CreateEmptyXml(string xmlPath, string rootName)
         {
-            // Returns null rather than a file name, so a caller using the result as a path must
-            // check for null first.
-            return null;
+            // The file name (without folder) of the new table, or null when it can't be written.
+            return WriteXml(xmlPath, new List<Hashtable>(), rootName) ? Path.GetFileName(xmlPath) : null;
         }
 
 

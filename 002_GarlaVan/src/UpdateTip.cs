@@ -47,9 +47,9 @@ namespace GarlaVan
 
         void btnIgnore_Click(object sender, EventArgs e)
         {
-            // The payload has the form appid=<Guid>&version=<NewVersion> and is built by
+            // The payload has the form appid=<Name>&version=<version> and is built by
             // concatenation.
-            InformationDialog.Inst.SendCommandLocal("IGNORE_VERSION", "appid=" + app.Guid + "&version=" + app.NewVersion);
+            InformationDialog.Inst.SendCommandLocal("IGNORE_VERSION", "appid=" + app.Name + "&version=" + app.version);
 
             // Closes with Cancel, like the cancel button, so the caller sees the same result as
             // for no upgrade.
@@ -66,9 +66,9 @@ namespace GarlaVan
             // Formatting replaces the template in place, so the {0} is gone after the first call.
             labelTitle.Text = string.Format(labelTitle.Text, app.Name);
             labelCurrent.Text = string.Format(labelCurrent.Text, app.CurrentVersion);
-            labelNew.Text = string.Format(labelNew.Text, app.NewVersion);
+            labelNew.Text = string.Format(labelNew.Text, app.version);
 
-            txtLog.Text = app.Log;
+            txtLog.Text = app.updateContent;
             // Puts the caret at the start with nothing selected, so the log opens at its top.
             txtLog.Select(0, 0);
         }

@@ -5,7 +5,9 @@
  * DecryptFile both get a 256-bit CBC cipher from CreateRijndaelManaged, which uses the shared
  * static salt and random generator. The encrypted file starts with the IV (written by GenerateIV,
  * read back by InitializeIV), followed by the ciphertext. readFileToString can decrypt through
- * DecryptFile before reading.
+ * DecryptFile before reading, and writeFileByString can encrypt through EncryptFile after writing.
+ * EncryptString and DecryptString use the same cipher and layout for a text kept as Base64, and
+ * FileMD5 gives a file's MD5.
  */
 using System;
 using System.Collections.Generic;
@@ -467,11 +469,18 @@ namespace GarlaVan
             try
             {
                 // false selects overwrite mode, so any existing content is replaced with UTF-8
-                // text.
-                StreamWriter sw = new StreamWriter(filePath, false, Encoding.UTF8);
+                // text. When encrypting, the text goes to filePath + ".txt" first (the name
+                // readFileToString decrypts to), is encrypted into filePath and then removed.
+                string textPath = isEncypt ? filePath + ".txt" : filePath;
+                StreamWriter sw = new StreamWriter(textPath, false, Encoding.UTF8);
                 sw.Write(str);
                 sw.Flush();
                 sw.Dispose();
+                if (isEncypt)
+                {
+                    EncryptFile(textPath, filePath, key);
+                    File.Delete(textPath);
+                }
                 result = true;
             }
             catch (System.Exception ex)
@@ -484,6 +493,50 @@ namespace GarlaVan
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// 文件MD5：32 位大写十六进制
+        /// </summary>
+        public static string FileMD5(string path)
+        {
+            using (FileStream stream = File.OpenRead(path))
+            using (MD5 md5 = MD5.Create())
+            {
+                return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "");
+            }
+        }
+
+        /// <summary>
+        /// 字符串加密：UTF-8 文本按文件加密的格式（IV + 密文）加密，结果为 Base64
+        /// </summary>
+        internal static string EncryptString(string text, string password)
+        {
+            SymmetricAlgorithm aesProvider = CreateRijndaelManaged(password, rng);
+            MemoryStream outStream = new MemoryStream();
+            GenerateIV(outStream, aesProvider);
+            using (CryptoStream encStream = new CryptoStream(outStream, aesProvider.CreateEncryptor(), CryptoStreamMode.Write))
+            {
+                byte[] data = Encoding.UTF8.GetBytes(text);
+                encStream.Write(data, 0, data.Length);
+            }
+            // ToArray still works after the CryptoStream has closed outStream.
+            return Convert.ToBase64String(outStream.ToArray());
+        }
+
+        /// <summary>
+        /// 字符串解密：EncryptString 的逆运算；密码错误时通常抛出 CryptographicException（否则得到乱码）
+        /// </summary>
+        internal static string DecryptString(string base64, string password)
+        {
+            SymmetricAlgorithm aesProvider = CreateRijndaelManaged(password, rng);
+            MemoryStream inStream = new MemoryStream(Convert.FromBase64String(base64));
+            InitializeIV(inStream, aesProvider);
+            using (CryptoStream decStream = new CryptoStream(inStream, aesProvider.CreateDecryptor(), CryptoStreamMode.Read))
+            using (StreamReader reader = new StreamReader(decStream, Encoding.UTF8))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         /// <summary>

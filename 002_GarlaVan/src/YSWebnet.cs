@@ -35,9 +35,9 @@ namespace GarlaVan
             {
                 if (File.Exists(path))
                 {
-                    //在此处检测文件是否正确
+                    //在此处检测文件是否正确：文件名（不含目录和扩展名）须为文件MD5再取MD5
                     string md5ms = YSTool.EncryptWithMD5(YSFile.FileMD5(path));
-                    if (YSStr.EqualsIgnoreCase(md5ms, path.Substring(0, path.LastIndexOf("."))))
+                    if (YSStr.EqualsIgnoreCase(md5ms, Path.GetFileNameWithoutExtension(path)))
                     {
                         return path;
                     }
@@ -56,7 +56,7 @@ namespace GarlaVan
                     Jywc.DownloadFile(url, path);
 
                     string md5m = YSTool.EncryptWithMD5(YSFile.FileMD5(path));
-                    if (YSStr.EqualsIgnoreCase(md5m, path.Substring(0, path.LastIndexOf("."))))
+                    if (YSStr.EqualsIgnoreCase(md5m, Path.GetFileNameWithoutExtension(path)))
                     {
                         return path;
                     }

@@ -21,11 +21,26 @@ namespace DevHelper.Handler
             YSFile.writeFileByString(Constants.AppDir + "/userData/http/reqs.dat", json, true, http_file_pwd);
         }
 
+        /// <summary>
+        /// The saved list, read from reqs.dat on first use (httpsave or httpdel may come before httplist).
+        /// </summary>
+        private static List<Entitys.HttpReqItem> ReqList()
+        {
+            if (reqList == null)
+            {
+                string f = Constants.AppDir + "/userData/http/reqs.dat";
+                string content = File.Exists(f) ? YSFile.readFileToString(f, true, http_file_pwd) : "";
+                reqList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Entitys.HttpReqItem>>(content) ?? new List<Entitys.HttpReqItem>();
+            }
+            return reqList;
+        }
+
         public void httplist(CefCmd client, string data)
         {
             try
             {
-                string content = YSFile.readFileToString(Constants.AppDir + "/userData/http/reqs.dat", true, http_file_pwd);
+                string f = Constants.AppDir + "/userData/http/reqs.dat";
+                string content = File.Exists(f) ? YSFile.readFileToString(f, true, http_file_pwd) : "";
                 if (string.IsNullOrWhiteSpace(content))
                 {
                     reqList = new List<Entitys.HttpReqItem>();
@@ -39,7 +54,7 @@ namespace DevHelper.Handler
             }
             catch (Exception e)
             {
-                client.Send("netool.httpsave", "failed：" + e.Message);
+                client.Send("netool.httplist", "failed：" + e.Message);
             }
         }
 
@@ -56,7 +71,7 @@ namespace DevHelper.Handler
                 string fileName = id + ".dat";
                 YSFile.writeFileByString(Constants.AppDir + "/userData/http/" + fileName, content, true, http_file_pwd);
                 Entitys.HttpReqItem req = null;
-                foreach (Entitys.HttpReqItem hr in reqList)
+                foreach (Entitys.HttpReqItem hr in ReqList())
                 {
                     if (hr.id == id)
                     {
@@ -112,7 +127,7 @@ namespace DevHelper.Handler
                 if (File.Exists(f))
                 {
                     File.Delete(f);
-                    foreach (Entitys.HttpReqItem hr in reqList)
+                    foreach (Entitys.HttpReqItem hr in ReqList())
                     {
                         if (hr.id == id)
                         {
@@ -266,11 +281,11 @@ namespace DevHelper.Handler
             StringBuilder sb = new StringBuilder("");
             foreach (KeyValuePair<string, Newtonsoft.Json.Linq.JToken> jp in obj)
             {
-                sb.Append(k).Append("\r\nContent-Disposition: form-data; name=\"");
+                sb.Append("--").Append(k).Append("\r\nContent-Disposition: form-data; name=\"");
                 sb.Append(jp.Key).Append("\"\r\n\r\n");
-                sb.Append(jp.Value).Append(k).Append("\r\n");
+                sb.Append(jp.Value).Append("\r\n");
             }
-            return sb.Append("--").ToString();
+            return sb.Append("--").Append(k).Append("--\r\n").ToString();
         }
 
         private string AssembleFormParam(Newtonsoft.Json.Linq.JObject obj)

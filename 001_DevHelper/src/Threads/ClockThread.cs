@@ -80,7 +80,7 @@ namespace DevHelper.Threads
         {
             long execTime = 0;
             long now = RenroTia.ConvertDateTimeToLong();
-            foreach (JObject item in clockDic.Values)
+            foreach (JObject item in new List<JObject>(clockDic.Values))
             {
                 if (CommonUtils.ObjectToInt(item["status"]) == 1)
                 {
@@ -125,7 +125,7 @@ namespace DevHelper.Threads
         {
             JObject para = new JObject();
             HttpResponse res = HttpHelper.Post("/clock/all", para, 15000, 15000);
-            if (res.response.success)
+            if (res.response.success && res.response.code == "000000")
             {
                 clockDic.Clear();
                 foreach (JObject obj in (JArray)res.response.rtn["data"])
@@ -159,7 +159,7 @@ namespace DevHelper.Threads
                 clock.Add("status", 3);
             }
             HttpResponse res = HttpHelper.Post("/clock/save", clock, 15000, 15000);
-            if (res.response.success)
+            if (res.response.success && res.response.code == "000000")
             {
                 JObject data = (JObject)res.response.rtn["data"];
                 ClockThread.Instance.update(data);

@@ -83,7 +83,7 @@ namespace DevHelper.Threads
         {
             long execTime = 0;
             long now = RenroTia.ConvertDateTimeToLong();
-            foreach (JObject item in emailDic.Values)
+            foreach (JObject item in new List<JObject>(emailDic.Values))
             {
                 if (CommonUtils.ObjectToInt(item["status"]) == 1)
                 {
@@ -104,7 +104,7 @@ namespace DevHelper.Threads
                     item.Remove("_APPID");
                     item["_APPID"] = Instance.appId;
                     HttpResponse res = HttpHelper.Post("/email/edit", item, 15000, 15000);
-                    if (res.response.success)
+                    if (res.response.success && res.response.code == "000000")
                     {
                         JObject data = (JObject)res.response.rtn["data"];
                         Instance.update(data);
@@ -143,7 +143,7 @@ namespace DevHelper.Threads
             para.Remove("_APPID");
             para["_APPID"] = Instance.appId;
             HttpResponse res = HttpHelper.Post("/email/get", para, 15000, 15000);
-            if (res.response.success)
+            if (res.response.success && res.response.code == "000000")
             {
                 emailDic.Clear();
                 foreach (JObject obj in (JArray)res.response.rtn["data"])
@@ -184,7 +184,7 @@ namespace DevHelper.Threads
                 email.Add("status", 3);
             }
             HttpResponse res = HttpHelper.Post("/email/edit", email, 15000, 15000);
-            if (res.response.success)
+            if (res.response.success && res.response.code == "000000")
             {
                 JObject data = (JObject)res.response.rtn["data"];
                 EmailBatchThread.Instance.update(data);

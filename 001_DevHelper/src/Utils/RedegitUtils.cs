@@ -18,7 +18,7 @@ namespace DevHelper.Utils
                 reg = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 if (reg == null)
                 {
-                    reg = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
+                    reg = Registry.LocalMachine.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
                 }
                 reg.SetValue(productName, Application.ExecutablePath);
             }

@@ -59,7 +59,7 @@ namespace DevHelper.Services.Servlet
         public Response LoadAppList(HttpRequest request, HttpResponse response)
         {
             
-            return PostExcute("/sys/loadAppList ", request, response);
+            return PostExcute("/sys/loadAppList", request, response);
         }
 
         [HttpUrl("/loadClassify")]

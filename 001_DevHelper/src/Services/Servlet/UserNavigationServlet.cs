@@ -26,7 +26,7 @@ namespace DevHelper.Services.Servlet
         [HttpUrl("/get")]
         public Response getSiteNavigation(HttpRequest request, HttpResponse response)
         {
-            return PostExcute("/siten/tet", request, response);
+            return PostExcute("/siten/get", request, response);
         }
 
         [HttpUrl("/gethtml")]

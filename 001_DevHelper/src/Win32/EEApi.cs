@@ -1,0 +1,86 @@
+/*
+ * The calls of the program's native helper library, written here in C#: text encryption to hex,
+ * the notice mailbox and the visitor account (both from the program's settings; no credentials in
+ * code), and the post to the code-converter service.
+ */
+using DevHelper.Utils;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace DevHelper.Win32
+{
+    public class EEApi
+    {
+        /// <summary>
+        /// 代码转换服务地址（设置 ConverterUrl）
+        /// </summary>
+        public static string ConverterUrl = ConfigurationManager.AppSettings["ConverterUrl"];
+
+        /// <summary>
+        /// AES-encrypts the text with a key and an IV both derived (MD5) from the given strings, and
+        /// returns the ciphertext as upper-case hex.
+        /// </summary>
+        public static string TextEncryptToHex(string key, string text, string iv)
+        {
+            using (MD5 md5 = MD5.Create())
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = md5.ComputeHash(Encoding.UTF8.GetBytes(key));
+                aes.IV = md5.ComputeHash(Encoding.UTF8.GetBytes(iv ?? ""));
+                byte[] data = Encoding.UTF8.GetBytes(text);
+                return CommonUtils.ByteToHexStr(aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length));
+            }
+        }
+
+        /// <summary>
+        /// "type|account|password" of the mailbox that sends notices (setting Email).
+        /// </summary>
+        public static string GetEmail()
+        {
+            return ConfigurationManager.AppSettings["Email"];
+        }
+
+        /// <summary>
+        /// "account|password|name" of the visitor account (setting Visitor), or null.
+        /// </summary>
+        public static string GetVisitor()
+        {
+            string v = ConfigurationManager.AppSettings["Visitor"];
+            return string.IsNullOrWhiteSpace(v) ? null : v;
+        }
+
+        /// <summary>
+        /// Posts the JSON to the code-converter service (setting ConverterUrl) and returns its answer,
+        /// an error answer included, in the "&amp;#NN;" form.
+        /// </summary>
+        public static string CSharpVBPost(string json)
+        {
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(ConverterUrl);
+            req.Method = "POST";
+            req.ContentType = "application/json; charset=utf-8";
+            byte[] body = Encoding.UTF8.GetBytes(json);
+            using (Stream s = req.GetRequestStream())
+            {
+                s.Write(body, 0, body.Length);
+            }
+            WebResponse resp;
+            try
+            {
+                resp = req.GetResponse();
+            }
+            catch (WebException ex)
+            {
+                if (ex.Response == null) throw;
+                resp = ex.Response;
+            }
+            using (resp)
+            using (StreamReader reader = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
+            {
+                return CommonUtils.TextToUnicode4(reader.ReadToEnd());
+            }
+        }
+    }
+}
