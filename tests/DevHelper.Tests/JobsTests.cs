@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -102,6 +103,13 @@ namespace DevHelper.Tests
         public JobsTests()
         {
             AppHost.Start();
+            // Under Mono, HttpUtility.UrlEncode/ParseQueryString in this test host (another test) swaps in System.Web's
+            // configuration system, whose appSettings are empty; the Email setting is read through the normal one.
+            FieldInfo config = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            if (config != null && config.GetValue(null).GetType().Namespace == "System.Web.Configuration")
+            {
+                config.SetValue(null, Activator.CreateInstance(config.FieldType.Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
+            }
             EmailUtils.SmtpHost = "127.0.0.1";
             EmailUtils.SmtpPort = smtp.Port;
             files = Path.Combine(AppHost.Dir, "files", "99999990");
@@ -133,8 +141,7 @@ namespace DevHelper.Tests
             Post("/clock/save", new JObject { { "title", "standup" }, { "content", "go" }, { "email", "to@example.com" }, { "users", "10001" },
                 { "cycle", "time" }, { "status", 1 }, { "execTime", RenroTia.ConvertDateTimeToLong() + 2500 } });
             ServiceMoniterThread.Instance.reflesh();
-            bool ok = AppHost.WaitFor(() => Mails().Length > 0 && Notices("10001") > 0);
-            Assert.True(ok, "DIAG mails=" + Mails().Length + " notices=" + Notices("10001") + " clocks=" + Post("/clock/all", new JObject()).ToString(Newtonsoft.Json.Formatting.None) + " now=" + RenroTia.ConvertDateTimeToLong() + " dict=" + Newtonsoft.Json.JsonConvert.SerializeObject(typeof(ClockThread).GetField("clockDic", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ClockThread.Instance)) + " alive=" + ((Thread)typeof(ClockThread).GetField("task", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ClockThread.Instance)).IsAlive);
+            Assert.True(AppHost.WaitFor(() => Mails().Length > 0 && Notices("10001") > 0));
             Thread.Sleep(2000);
 
             Assert.Equal(3, (int)Post("/clock/all", new JObject()).Single(c => (string)c["title"] == "standup")["status"]);
@@ -162,7 +169,8 @@ namespace DevHelper.Tests
                     { "status", 2 }, { "cycle", 2 }, { "execTime", at + 3600000 } });
                 ServiceMoniterThread.Instance.reflesh();
                 Func<JObject> failure = () => { lock (pushed) return pushed.FirstOrDefault(m => (string)m.SelectToken("data.url") == "email.batch"); };
-                Assert.True(AppHost.WaitFor(() => Mails().Length > 0 && failure() != null));
+                bool ok = AppHost.WaitFor(() => Mails().Length > 0 && failure() != null);
+                Assert.True(ok, "DIAG mails=" + Mails().Length + " fail=" + (failure() != null) + " pushed=" + pushed.Count + " store=" + Post("/email/get", new JObject()).ToString(Newtonsoft.Json.Formatting.None) + " now=" + RenroTia.ConvertDateTimeToLong() + " user=" + (DataCache.loginUser == null ? "null" : DataCache.loginUser.account) + " email=" + DevHelper.Win32.EEApi.GetEmail() + " alive=" + page.ReadyState);
                 Thread.Sleep(1000);
 
                 string mail = Assert.Single(Mails());

@@ -25,10 +25,12 @@ namespace DevHelper.Tests
             process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + Port + " " + string.Join(" ", args))
             {
                 UseShellExecute = false,
-                RedirectStandardOutput = true
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
             });
             process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Output) Output.Add(e.Data); };
             process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             for (int i = 0; i < 100; i++)
             {
                 try { using (new TcpClient("127.0.0.1", Port)) return; }

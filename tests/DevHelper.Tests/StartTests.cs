@@ -1,5 +1,6 @@
 using DevHelper.Forms;
 using DevHelper.Utils;
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -27,7 +28,8 @@ namespace DevHelper.Tests
             Assert.Equal("办公神器 v1.4", AppHost.ItemText("办公神器vToolStripMenuItem"));
             Assert.Equal("立即登录", AppHost.ItemText("user_tool"));
             string time = AppHost.ItemText("服务器时间ToolStripMenuItem");
-            Assert.Matches(@"^\d\d-\d\d \d\d:\d\d:\d\d$", time);
+            DateTime shown = DateTime.ParseExact(DateTime.UtcNow.Year + "-" + time, "yyyy-MM-dd HH:mm:ss", null);
+            Assert.True(Math.Abs((shown - DateTime.UtcNow).TotalSeconds) < 60, time);
             Assert.True(AppHost.WaitFor(() => AppHost.ItemText("服务器时间ToolStripMenuItem") != time, 5000));
         }
 

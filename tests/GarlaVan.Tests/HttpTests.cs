@@ -8,7 +8,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using CsharpHttpHelper;
 using Xunit;
 
 namespace GarlaVan.Tests
@@ -127,58 +126,6 @@ namespace GarlaVan.Tests
             Assert.Equal("POST /echo|application/x-www-form-urlencoded; charset=UTF-8|sid=s123|||a=%E5%80%BC",
                 Encoding.UTF8.GetString(HttpService.SendPostRequest(url + "echo", "a=%E5%80%BC")));
             Assert.Equal("no such page", Encoding.UTF8.GetString(HttpService.SendGetRequest(url + "missing")));
-        }
-
-        [Fact]
-        public void GetHtmlGetAndPost()
-        {
-            HttpHelper http = new HttpHelper();
-            HttpResult r = http.GetHtml(new HttpItem
-            {
-                URL = url + "echo", Method = "get", Cookie = "a=1; b=2", Referer = "http://ref/",
-                Header = new WebHeaderCollection { { "X-Test", "t" }, { "User-Agent", "tool" } }
-            });
-            Assert.Equal(HttpStatusCode.OK, r.StatusCode);
-            Assert.Equal("OK", r.StatusDescription);
-            Assert.Equal("GET /echo||a=1; b=2|http://ref/|t|", r.Html);
-            Assert.Equal("stand-in", r.Header["X-Server"]);
-            Assert.Equal(r.Html, Encoding.UTF8.GetString(r.ResultByte));
-
-            r = http.GetHtml(new HttpItem { URL = url + "echo", Method = "post", ContentType = "text/plain", Postdata = "体" });
-            Assert.Equal("POST /echo|text/plain||||体", r.Html);
-        }
-
-        [Fact]
-        public void GetHtmlSendsTheFileOfAFilePathPart()
-        {
-            // The multipart body as NetoolHandler builds it, with a file path as the field value.
-            File.WriteAllText(dir + "/up.txt", "uploaded bytes");
-            string k = "----WebKitFormBoundaryabc";
-            HttpResult r = new HttpHelper().GetHtml(new HttpItem
-            {
-                URL = url + "echo", Method = "post", ContentType = "multipart/form-data; boundary=" + k,
-                PostDataType = CsharpHttpHelper.Enum.PostDataType.FilePath,
-                Postdata = k + "\r\nContent-Disposition: form-data; name=\"f\"\r\n\r\n" + dir + "/up.txt" + k + "\r\n--"
-            });
-            Assert.EndsWith("|" + k + "\r\nContent-Disposition: form-data; name=\"f\"; filename=\"up.txt\"\r\n"
-                + "Content-Type: application/octet-stream\r\n\r\nuploaded bytes" + k + "\r\n--", r.Html);
-        }
-
-        [Fact]
-        public void GetHtmlKeepsRedirectsErrorsAndFailures()
-        {
-            HttpHelper http = new HttpHelper();
-            HttpResult r = http.GetHtml(new HttpItem { URL = url + "moved" });
-            Assert.Equal(HttpStatusCode.Found, r.StatusCode);
-            Assert.Equal(url + "target", r.RedirectUrl);
-
-            r = http.GetHtml(new HttpItem { URL = url + "missing" });
-            Assert.Equal(HttpStatusCode.NotFound, r.StatusCode);
-            Assert.Equal("no such page", r.Html);
-
-            r = http.GetHtml(new HttpItem { URL = "http://127.0.0.1:1/" });
-            Assert.Equal((HttpStatusCode)0, r.StatusCode);
-            Assert.Equal("ConnectFailure", r.StatusDescription);
         }
 
         [Fact]

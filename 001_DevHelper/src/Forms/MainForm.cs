@@ -393,8 +393,7 @@ namespace DevHelper.Forms
                 {
                     serverTime = CommonUtils.ObjectToLong(res.response.rtn["data"]);
                     // The server returns milliseconds. Integer division turns 1700000000123 into
-                    // 1700000000 seconds, which matches RenroTia.FromUnixTime and the one-second
-                    // tick.
+                    // 1700000000 seconds, which matches the one-second tick.
                     serverTime /= 1000;
                 }
             });
@@ -403,8 +402,8 @@ namespace DevHelper.Forms
         {
             serverTime += 1;
             // Counts locally instead of asking the server again, so the display can drift from the
-            // server over long periods.
-            服务器时间ToolStripMenuItem.Text = RenroTia.FromUnixTime(serverTime).ToString("MM-dd HH:mm:ss");
+            // server over long periods. RenroTia.FromUnixTime takes milliseconds.
+            服务器时间ToolStripMenuItem.Text = RenroTia.FromUnixTime(serverTime * 1000).ToString("MM-dd HH:mm:ss");
         }
 
         private void 系统设置ToolStripMenuItem_Click(object sender, EventArgs e)
