@@ -3,11 +3,11 @@ using DevHelper.Services;
 using DevHelper.Threads;
 using DevHelper.Utils;
 using GarlaVan;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -103,13 +103,9 @@ namespace DevHelper.Tests
         public JobsTests()
         {
             AppHost.Start();
-            // Under Mono, HttpUtility.UrlEncode/ParseQueryString in this test host (another test) swaps in System.Web's
-            // configuration system, whose appSettings are empty; the Email setting is read through the normal one.
-            FieldInfo config = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            if (config != null && config.GetValue(null).GetType().Namespace == "System.Web.Configuration")
-            {
-                config.SetValue(null, Activator.CreateInstance(config.FieldType.Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
-            }
+            // a session of the visitor account AppHost seeds, as UserInit logs in (another test may have logged out)
+            HttpResponse login = HttpHelper.Post("/api/login", new JObject { { "account", "visitor" }, { "password", "visitor" } }, 5000, 5000);
+            DataCache.token = JsonConvert.DeserializeObject<UserToken>((string)login.response.rtn["token"]);
             EmailUtils.SmtpHost = "127.0.0.1";
             EmailUtils.SmtpPort = smtp.Port;
             files = Path.Combine(AppHost.Dir, "files", "99999990");
@@ -169,8 +165,7 @@ namespace DevHelper.Tests
                     { "status", 2 }, { "cycle", 2 }, { "execTime", at + 3600000 } });
                 ServiceMoniterThread.Instance.reflesh();
                 Func<JObject> failure = () => { lock (pushed) return pushed.FirstOrDefault(m => (string)m.SelectToken("data.url") == "email.batch"); };
-                bool ok = AppHost.WaitFor(() => Mails().Length > 0 && failure() != null);
-                Assert.True(ok, "DIAG mails=" + Mails().Length + " fail=" + (failure() != null) + " pushed=" + pushed.Count + " store=" + Post("/email/get", new JObject()).ToString(Newtonsoft.Json.Formatting.None) + " now=" + RenroTia.ConvertDateTimeToLong() + " user=" + (DataCache.loginUser == null ? "null" : DataCache.loginUser.account) + " email=" + DevHelper.Win32.EEApi.GetEmail() + " alive=" + page.ReadyState);
+                Assert.True(AppHost.WaitFor(() => Mails().Length > 0 && failure() != null));
                 Thread.Sleep(1000);
 
                 string mail = Assert.Single(Mails());

@@ -99,7 +99,7 @@ namespace DevHelper.Tests
             Assert.Equal("000000", (string)Post("/api/reg", new { account, password = pw, name = "Tester" })["code"]);
             Assert.NotEqual("000000", (string)Post("/api/login", new { account, password = Md5("wrong") })["code"]);
             Assert.Equal("000000", (string)Post("/api/login", new { account, password = pw })["code"]);
-            Assert.True(File.Exists(Constants.AppDir + "/userData/uld.jpeg"));
+            Assert.True(File.Exists(Constants.AppDir + "/userData/uld.jpeg"), "saved");
             Assert.Equal("Tester", AppHost.ItemText("user_tool"));
 
             DataCache.loginUser = null;
@@ -109,7 +109,8 @@ namespace DevHelper.Tests
 
             Assert.Equal("000000", (string)Post("/api/logout", new { })["code"]);
             Assert.False(File.Exists(Constants.AppDir + "/userData/uld.jpeg"));
-            Assert.True(DataCache.loginUser.visitor);
+            Assert.True(DataCache.loginUser.visitor, "visitor after logout");
+            Assert.True(AppHost.WaitFor(() => AppHost.ItemText("user_tool") == "立即登录"));
         }
 
         [Fact]

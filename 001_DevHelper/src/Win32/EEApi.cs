@@ -19,6 +19,10 @@ namespace DevHelper.Win32
         /// </summary>
         public static string ConverterUrl = ConfigurationManager.AppSettings["ConverterUrl"];
 
+        private static readonly string Email = ConfigurationManager.AppSettings["Email"];
+
+        private static readonly string Visitor = ConfigurationManager.AppSettings["Visitor"];
+
         /// <summary>
         /// AES-encrypts the text with a key and an IV both derived (MD5) from the given strings, and
         /// returns the ciphertext as upper-case hex.
@@ -40,7 +44,7 @@ namespace DevHelper.Win32
         /// </summary>
         public static string GetEmail()
         {
-            return ConfigurationManager.AppSettings["Email"];
+            return Email;
         }
 
         /// <summary>
@@ -48,8 +52,7 @@ namespace DevHelper.Win32
         /// </summary>
         public static string GetVisitor()
         {
-            string v = ConfigurationManager.AppSettings["Visitor"];
-            return string.IsNullOrWhiteSpace(v) ? null : v;
+            return string.IsNullOrWhiteSpace(Visitor) ? null : Visitor;
         }
 
         /// <summary>

@@ -119,6 +119,7 @@ namespace DevHelper.Services.Servlet
 
                 Program.Form.BeginInvoke(new MethodInvoker(() =>
                 {
+                    Program.Form.SetLoginUser();
                     Program.Form.ExitBrowser();
                 }));
             }
