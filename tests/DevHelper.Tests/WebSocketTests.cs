@@ -37,6 +37,8 @@ namespace DevHelper.Tests
                 ws = new WebSocketSharp.WebSocket("ws://127.0.0.1:" + Constants.WsPort + "/");
                 ws.OnMessage += (s, e) => inbox.Add(JObject.Parse(e.Data));
                 ws.Connect();
+                // one answered command, so the server has registered this page before anything is pushed to it
+                Ask("netool.httpget", "none", "netool.httpget");
             }
 
             public void Send(JObject frame)
