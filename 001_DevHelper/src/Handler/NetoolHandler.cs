@@ -22,15 +22,22 @@ namespace DevHelper.Handler
         }
 
         /// <summary>
+        /// The saved list's text from reqs.dat, "" before anything is saved.
+        /// </summary>
+        private static string ReadReqs()
+        {
+            string f = Constants.AppDir + "/userData/http/reqs.dat";
+            return File.Exists(f) ? YSFile.readFileToString(f, true, http_file_pwd) : "";
+        }
+
+        /// <summary>
         /// The saved list, read from reqs.dat on first use (httpsave or httpdel may come before httplist).
         /// </summary>
         private static List<Entitys.HttpReqItem> ReqList()
         {
             if (reqList == null)
             {
-                string f = Constants.AppDir + "/userData/http/reqs.dat";
-                string content = File.Exists(f) ? YSFile.readFileToString(f, true, http_file_pwd) : "";
-                reqList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Entitys.HttpReqItem>>(content) ?? new List<Entitys.HttpReqItem>();
+                reqList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Entitys.HttpReqItem>>(ReadReqs()) ?? new List<Entitys.HttpReqItem>();
             }
             return reqList;
         }
@@ -39,8 +46,7 @@ namespace DevHelper.Handler
         {
             try
             {
-                string f = Constants.AppDir + "/userData/http/reqs.dat";
-                string content = File.Exists(f) ? YSFile.readFileToString(f, true, http_file_pwd) : "";
+                string content = ReadReqs();
                 if (string.IsNullOrWhiteSpace(content))
                 {
                     reqList = new List<Entitys.HttpReqItem>();

@@ -4,6 +4,7 @@
  * code), and the post to the code-converter service.
  */
 using DevHelper.Utils;
+using GarlaVan;
 using System.Configuration;
 using System.IO;
 using System.Net;
@@ -61,25 +62,8 @@ namespace DevHelper.Win32
         /// </summary>
         public static string CSharpVBPost(string json)
         {
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(ConverterUrl);
-            req.Method = "POST";
-            req.ContentType = "application/json; charset=utf-8";
-            byte[] body = Encoding.UTF8.GetBytes(json);
-            using (Stream s = req.GetRequestStream())
-            {
-                s.Write(body, 0, body.Length);
-            }
-            WebResponse resp;
-            try
-            {
-                resp = req.GetResponse();
-            }
-            catch (WebException ex)
-            {
-                if (ex.Response == null) throw;
-                resp = ex.Response;
-            }
-            using (resp)
+            // YSHttpHelper gives the response of an error status (e.g. 400 with its Message) too.
+            using (HttpWebResponse resp = YSHttpHelper.CreatePostJson(ConverterUrl, json, null, null, Encoding.UTF8, null, null))
             using (StreamReader reader = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
             {
                 return CommonUtils.TextToUnicode4(reader.ReadToEnd());

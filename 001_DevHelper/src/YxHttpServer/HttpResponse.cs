@@ -62,7 +62,6 @@ namespace DevHelper
             StringBuilder head = new StringBuilder();
             head.Append("HTTP/1.1 ").Append(StatusCode).Append(' ').Append(StatusDescription ?? (StatusCode == "200" ? "OK" : "")).Append("\r\n");
             if (ContentType != null) head.Append("Content-Type: ").Append(ContentType).Append("\r\n");
-            if (ContentEncoding != null && ContentType == null) head.Append("Content-Type: text/html; charset=").Append(ContentEncoding).Append("\r\n");
             foreach (KeyValuePair<string, string> h in Headers)
             {
                 head.Append(h.Key).Append(": ").Append(h.Value).Append("\r\n");
