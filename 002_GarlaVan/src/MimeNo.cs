@@ -2,9 +2,10 @@
  * Converts loosely typed values to bytes, strings, numbers and dates. Each conversion has a
  * two-argument form taking a fallback named dadd, returned when the value is null (or DBNull) or its
  * text can't be parsed as the target type. Each also has a one-argument form that forwards to it
- * with the type's zero or an empty string. ObjectToByte and ByteToObject round-trip a serializable
- * object through BinaryFormatter. The date helpers are private instance methods, so they can only
- * be reached from inside an instance of the class.
+ * with the type's zero or an empty string. Numbers are formatted and parsed with the invariant
+ * culture, so '.' is the decimal point whatever the culture. ObjectToByte and ByteToObject
+ * round-trip a serializable object through BinaryFormatter. The date helpers are private instance
+ * methods, so they can only be reached from inside an instance of the class.
  */
 using System;
 using System.Globalization;
@@ -88,7 +89,7 @@ namespace GarlaVan
         {
             // The object's text must be a whole number in range, e.g. "12"; "1.5" or "abc" give dadd.
             int value;
-            return int.TryParse(Object2String(obj, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : dadd;
+            return int.TryParse(Convert.ToString(obj, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : dadd;
         }
 
 
@@ -103,7 +104,7 @@ namespace GarlaVan
         {
             // Same rule as Object2Int, with the long range.
             long value;
-            return long.TryParse(Object2String(obj, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : dadd;
+            return long.TryParse(Convert.ToString(obj, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : dadd;
         }
 
         /// <summary>
@@ -125,9 +126,8 @@ namespace GarlaVan
         /// <returns>System.Single.</returns>
         public static float Object2Float(object obj, float dadd)
         {
-            // The text is parsed with '.' as the decimal point whatever the culture.
             float value;
-            return float.TryParse(Object2String(obj, null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : dadd;
+            return float.TryParse(Convert.ToString(obj, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : dadd;
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace GarlaVan
         public static double Object2Double(object obj, double dadd)
         {
             double value;
-            return double.TryParse(Object2String(obj, null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : dadd;
+            return double.TryParse(Convert.ToString(obj, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : dadd;
         }
 
         /// <summary>

@@ -3,7 +3,8 @@
  * which no package registry serves. It sends one request through the framework's HttpWebRequest
  * and keeps only the members the callers use. Redirects are not followed, so a 3xx answer comes
  * back with its target in RedirectUrl. Non-2xx answers still give a HttpResult with their status,
- * headers and body. A request that gets no answer at all gives StatusCode 0 with the error in Html.
+ * headers and body. A request that gets no answer at all, or whose URL is not one it can send to,
+ * gives StatusCode 0 with the error in Html.
  */
 using System;
 using System.IO;
@@ -22,7 +23,16 @@ namespace CsharpHttpHelper
         public HttpResult GetHtml(HttpItem item)
         {
             HttpResult result = new HttpResult();
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(item.URL);
+            HttpWebRequest request;
+            try
+            {
+                request = (HttpWebRequest)WebRequest.Create(item.URL);
+            }
+            catch (Exception ex)
+            {
+                result.Html = ex.Message;
+                return result;
+            }
             request.Method = string.IsNullOrEmpty(item.Method) ? "GET" : item.Method.ToUpperInvariant();
             request.AllowAutoRedirect = false;
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;

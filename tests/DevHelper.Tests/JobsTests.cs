@@ -20,8 +20,9 @@ using Xunit;
 namespace DevHelper.Tests
 {
     /// <summary>
-    /// The background jobs of the started program (AppHost): cloud clocks and batch e-mails, sent to a small SMTP
-    /// listener on 127.0.0.1, the web app's files (app 99999990) and the restore of a deleted or edited one.
+    /// The background jobs of the started program (AppHost): cloud clocks and batch e-mails of an account, saved on the
+    /// central server and loaded when the page logs that account in, sent to a small SMTP listener on 127.0.0.1, the web
+    /// app's files (app 99999990) and the restore of a deleted or edited one.
     /// </summary>
     public class JobsTests : IDisposable
     {
@@ -99,13 +100,12 @@ namespace DevHelper.Tests
 
         private readonly Smtp smtp = new Smtp();
         private readonly string files;
+        private readonly string account = "jobs" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private string token;
 
         public JobsTests()
         {
             AppHost.Start();
-            // a session of the visitor account AppHost seeds, as UserInit logs in (another test may have logged out)
-            HttpResponse login = HttpHelper.Post("/api/login", new JObject { { "account", "visitor" }, { "password", "visitor" } }, 5000, 5000);
-            DataCache.token = JsonConvert.DeserializeObject<UserToken>((string)login.response.rtn["token"]);
             EmailUtils.SmtpHost = "127.0.0.1";
             EmailUtils.SmtpPort = smtp.Port;
             files = Path.Combine(AppHost.Dir, "files", "99999990");
@@ -113,12 +113,37 @@ namespace DevHelper.Tests
 
         public void Dispose()
         {
+            if (token != null) ServerTests.Post("/api/logout", new { });
             smtp.Dispose();
         }
 
-        private static JToken Post(string path, JObject para)
+        /// <summary>
+        /// Posts to the central server in a session of a new account of its own (another device of the user), the first
+        /// call registering and logging it in; the answer's data.
+        /// </summary>
+        private JToken Post(string path, JObject para)
         {
-            return HttpHelper.Post(path, para, 5000, 5000).response.rtn["data"];
+            if (token == null)
+            {
+                Central("/api/reg", new JObject { { "account", account }, { "password", "pw" } });
+                token = (string)JObject.Parse((string)Central("/api/login", new JObject { { "account", account }, { "password", "pw" } })["token"])["access_token"];
+            }
+            return Central(path, para)["data"];
+        }
+
+        private JToken Central(string path, JObject para)
+        {
+            using (WebClient wc = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                if (token != null) wc.Headers["token"] = token;
+                return JObject.Parse(wc.UploadString(AppHost.Server.Url + path, para.ToString()))["rtn"];
+            }
+        }
+
+        /// <summary>The page logs the account in on the program's local server, which loads its clocks and e-mails.</summary>
+        private void LoginFromThePage()
+        {
+            Assert.Equal("000000", (string)ServerTests.Post("/api/login", new { account, password = "pw" })["code"]);
         }
 
         private string[] Mails()
@@ -136,7 +161,7 @@ namespace DevHelper.Tests
         {
             Post("/clock/save", new JObject { { "title", "standup" }, { "content", "go" }, { "email", "to@example.com" }, { "users", "10001" },
                 { "cycle", "time" }, { "status", 1 }, { "execTime", RenroTia.ConvertDateTimeToLong() + 2500 } });
-            ServiceMoniterThread.Instance.reflesh();
+            LoginFromThePage();
             Assert.True(AppHost.WaitFor(() => Mails().Length > 0 && Notices("10001") > 0));
             Thread.Sleep(2000);
 
@@ -163,7 +188,7 @@ namespace DevHelper.Tests
                 // a stopped mail with cycles left is re-armed (saved back as status 1) while the check goes on
                 Post("/email/save", new JObject { { "sender", "a@example.com----pa" }, { "receiver", "c@example.com" }, { "title", "later" },
                     { "status", 2 }, { "cycle", 2 }, { "execTime", at + 3600000 } });
-                ServiceMoniterThread.Instance.reflesh();
+                LoginFromThePage();
                 Func<JObject> failure = () => { lock (pushed) return pushed.FirstOrDefault(m => (string)m.SelectToken("data.url") == "email.batch"); };
                 Assert.True(AppHost.WaitFor(() => Mails().Length > 0 && failure() != null));
                 Thread.Sleep(1000);

@@ -61,6 +61,8 @@ namespace DevHelper.Tests
             File.WriteAllText(Constants.WorkDir + "/a.txt", "hello");
             File.WriteAllText(Constants.WorkDir + "/site/index.html", "<p>site</p>");
             File.WriteAllText(Constants.WorkDir + "/list/x.js", "x");
+            File.WriteAllText(Constants.WorkDir + "/my file.txt", "spaced");
+            File.WriteAllText(Constants.WorkDir + "/中文.txt", "zh");
 
             HttpWebResponse first = Get("/a.txt");
             Assert.Equal(HttpStatusCode.OK, first.StatusCode);
@@ -71,6 +73,8 @@ namespace DevHelper.Tests
             Assert.Null(site.Headers["Set-Cookie"]);
             Assert.Equal("<p>site</p>", Body(site));
             Assert.Contains("x.js", Body(Get("/list")));
+            Assert.Equal("spaced", Body(Get("/my%20file.txt")));
+            Assert.Equal("zh", Body(Get("/%E4%B8%AD%E6%96%87.txt")));
             HttpWebResponse missing = Get("/missing.html");
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
             Assert.Contains("404", Body(missing));
@@ -145,6 +149,12 @@ namespace DevHelper.Tests
             Assert.Equal("Page T", (string)rtn["title"]);
             Assert.Equal("Desc D", (string)rtn["desc"]);
             Assert.Equal("http://127.0.0.1:" + port + "/fav.png", (string)rtn["ico"]);
+            foreach (string url in new[] { "", "not a url" })
+            {
+                JObject bad = Post("/siten/gethtml", new { url });
+                Assert.Equal("000000", (string)bad["code"]);
+                Assert.Empty((JObject)bad["rtn"]);
+            }
         }
 
         [Fact]

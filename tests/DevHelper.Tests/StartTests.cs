@@ -28,8 +28,8 @@ namespace DevHelper.Tests
             Assert.Equal("办公神器 v1.4", AppHost.ItemText("办公神器vToolStripMenuItem"));
             Assert.Equal("立即登录", AppHost.ItemText("user_tool"));
             string time = AppHost.ItemText("服务器时间ToolStripMenuItem");
-            DateTime shown = DateTime.ParseExact(DateTime.UtcNow.Year + "-" + time, "yyyy-MM-dd HH:mm:ss", null);
-            Assert.True(Math.Abs((shown - DateTime.UtcNow).TotalSeconds) < 60, time);
+            DateTime shown = DateTime.ParseExact(DateTime.Now.Year + "-" + time, "yyyy-MM-dd HH:mm:ss", null);
+            Assert.True(Math.Abs((shown - DateTime.Now).TotalSeconds) < 60, time);
             Assert.True(AppHost.WaitFor(() => AppHost.ItemText("服务器时间ToolStripMenuItem") != time, 5000));
         }
 
@@ -43,17 +43,45 @@ namespace DevHelper.Tests
             Assert.True(AppHost.WaitFor(() => AppHost.Opened.Contains("http://" + home + "/?" + home)));
         }
 
-        [Fact]
-        public void SettingsWindowSavesTheChangeForTheNextStart()
+        private static void Click(string field)
         {
-            AppHost.OnUi(() => { ((ToolStripMenuItem)typeof(MainForm).GetField("系统设置ToolStripMenuItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppHost.Form)).PerformClick(); return 0; });
+            AppHost.OnUi(() => { ((ToolStripMenuItem)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppHost.Form)).PerformClick(); return 0; });
+        }
+
+        /// <summary>Opens 设置参数, lets change set its fields and saves.</summary>
+        private static SettingForm Settings(Action<SettingForm> change)
+        {
+            Click("系统设置ToolStripMenuItem");
             SettingForm form = AppHost.OnUi(() => Application.OpenForms.OfType<SettingForm>().First(f => f.Visible));
             AppHost.OnUi(() =>
             {
-                form.Controls.OfType<CheckBox>().First(c => c.Text.Contains("单窗口")).Checked = true;
+                change(form);
                 form.Controls.OfType<Button>().First(b => b.Text == "保存").PerformClick();
                 return 0;
             });
+            return form;
+        }
+
+        [Fact]
+        public void OpenHomeWithABrowserThatCantStartLeavesTheProgramInTheTray()
+        {
+            string browser = UserConfigHelper.GetUserConfig().BrowserPath;
+            Settings(f => f.Controls.OfType<TextBox>().Single().Text = Path.Combine(AppHost.Dir, "no-such-browser"));
+            try
+            {
+                Click("打开主页ToolStripMenuItem");
+            }
+            finally
+            {
+                Settings(f => f.Controls.OfType<TextBox>().Single().Text = browser);
+            }
+            Assert.False(AppHost.OnUi(() => AppHost.Form.Visible));
+        }
+
+        [Fact]
+        public void SettingsWindowSavesTheChangeForTheNextStart()
+        {
+            SettingForm form = Settings(f => f.Controls.OfType<CheckBox>().First(c => c.Text.Contains("单窗口")).Checked = true);
             Assert.False(AppHost.OnUi(() => form.Visible));
             typeof(UserConfigHelper).GetField("config", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Assert.True(UserConfigHelper.GetUserConfig().SingleWindow);

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -150,6 +151,17 @@ namespace GarlaVan.Tests
             Assert.Equal(9d, MimeNo.Object2Double("abc", 9d));
             Assert.Equal("3", MimeNo.Object2String(3));
             Assert.Equal("d", MimeNo.Object2String(DBNull.Value, "d"));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(2.5d, MimeNo.Object2Double(2.5d, -1));
+                Assert.Equal(1.5f, MimeNo.Object2Float(1.5f, -1));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             var list = new List<string> { "a", "b" };
             Assert.Equal(list, (List<string>)MimeNo.ByteToObject(MimeNo.ObjectToByte(list)));

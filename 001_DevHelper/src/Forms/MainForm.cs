@@ -402,8 +402,9 @@ namespace DevHelper.Forms
         {
             serverTime += 1;
             // Counts locally instead of asking the server again, so the display can drift from the
-            // server over long periods. RenroTia.FromUnixTime takes milliseconds.
-            服务器时间ToolStripMenuItem.Text = RenroTia.FromUnixTime(serverTime * 1000).ToString("MM-dd HH:mm:ss");
+            // server over long periods. RenroTia.FromUnixTime takes milliseconds and gives UTC,
+            // shown in the user's local time.
+            服务器时间ToolStripMenuItem.Text = RenroTia.FromUnixTime(serverTime * 1000).ToLocalTime().ToString("MM-dd HH:mm:ss");
         }
 
         private void 系统设置ToolStripMenuItem_Click(object sender, EventArgs e)

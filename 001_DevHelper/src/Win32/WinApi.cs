@@ -1,6 +1,7 @@
 /*
  * Starts a program with arguments. On Windows through shell32's ShellExecute; elsewhere, where
- * there is no shell32, by starting the program directly with the same arguments.
+ * there is no shell32, by starting the program directly with the same arguments. Like shell32's,
+ * it never throws: a program that can't be started is logged and gives 2 (file not found).
  */
 using System;
 using System.Diagnostics;
@@ -10,6 +11,8 @@ namespace DevHelper.Win32
 {
     public class WinApi
     {
+        private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger("LogFileAppender");
+
         public enum ShowWindowCommands
         {
             SW_SHOWNORMAL = 1
@@ -26,7 +29,15 @@ namespace DevHelper.Win32
             }
             ProcessStartInfo psi = new ProcessStartInfo(file, parameters) { UseShellExecute = false };
             if (directory != null) psi.WorkingDirectory = directory;
-            Process.Start(psi);
+            try
+            {
+                Process.Start(psi);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("can't start " + file + ": " + ex.Message, ex);
+                return new IntPtr(2);
+            }
             return new IntPtr(33);
         }
     }

@@ -1,5 +1,5 @@
 /*
- * One request read by YxHttpServer.HttpServer: method, URL (path and query as sent), headers, the
+ * One request read by YxHttpServer.HttpServer: method, URL (decoded path, query as sent), headers, the
  * Host header, the client's address, the body text and the server's logger.
  */
 using System;

@@ -103,7 +103,11 @@ namespace YxHttpServer
             string[] parts = line.Split(' ');
             HttpRequest request = new HttpRequest();
             request.Method = parts[0].ToUpperInvariant();
-            request.URL = parts.Length > 1 ? parts[1] : "/";
+            string url = parts.Length > 1 ? parts[1] : "/";
+            // The path is percent-decoded (browsers send "%20" and UTF-8 bytes for spaces and
+            // non-ASCII names); the query stays as sent.
+            int query = url.IndexOf('?');
+            request.URL = query < 0 ? Uri.UnescapeDataString(url) : Uri.UnescapeDataString(url.Substring(0, query)) + url.Substring(query);
             while (!string.IsNullOrEmpty(line = ReadLine(stream)))
             {
                 int i = line.IndexOf(':');

@@ -59,11 +59,6 @@ namespace DevHelper.Services.Servlet
                     string content = JsonConvert.SerializeObject(DataCache.loginUser);
                     YSFile.writeFileByString(path, content, true, key.Substring(0, 16));
 
-                    //刷新服务
-
-                    Threads.ServiceMoniterThread.Instance.reflesh();
-                    Program.Form.SetLoginUser();
-
                     try
                     {
                         string token = CommonUtils.ObjectToString(rtnObj.rtn["token"]);
@@ -77,6 +72,11 @@ namespace DevHelper.Services.Servlet
                         }
                     }
                     catch { }
+
+                    //刷新服务
+
+                    Threads.ServiceMoniterThread.Instance.reflesh();
+                    Program.Form.SetLoginUser();
 
                     WebSocket.InnerWsSocket iws = new WebSocket.InnerWsSocket();
                     iws.open();
