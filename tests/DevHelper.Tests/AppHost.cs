@@ -87,11 +87,17 @@ namespace DevHelper.Tests
             return (T)Program.Form.Invoke(f);
         }
 
+        /// <summary>One of MainForm's tray menu items, by field name.</summary>
+        public static ToolStripItem Item(string field)
+        {
+            return (ToolStripItem)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+        }
+
         /// <summary>The text of one of MainForm's tray menu items, by field name.</summary>
         public static string ItemText(string field)
         {
-            object item = typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
-            return OnUi(() => ((ToolStripItem)item).Text);
+            ToolStripItem item = Item(field);
+            return OnUi(() => item.Text);
         }
 
         /// <summary>Waits up to the given time for a condition.</summary>

@@ -1,9 +1,7 @@
-using DevHelper.http;
 using DevHelper.Services;
 using DevHelper.Threads;
 using DevHelper.Utils;
 using GarlaVan;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;

@@ -45,7 +45,8 @@ namespace DevHelper.Tests
 
         private static void Click(string field)
         {
-            AppHost.OnUi(() => { ((ToolStripMenuItem)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppHost.Form)).PerformClick(); return 0; });
+            ToolStripItem item = AppHost.Item(field);
+            AppHost.OnUi(() => { item.PerformClick(); return 0; });
         }
 
         /// <summary>Opens 设置参数, lets change set its fields and saves.</summary>
