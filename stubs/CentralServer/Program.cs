@@ -132,7 +132,7 @@ namespace CentralServer
             }
             string conv = body["requestedConversion"] == null ? "" : body["requestedConversion"].ToString();
             Send(res, 200, new JObject { { "conversionOk", false }, { "convertedCode", null },
-                { "errorMessage", "C#<->VB conversion (" + conv + ") is not available in the stand-in central server." } });
+                { "errorMessage", "C#<->VB conversion (" + conv + ") is not available in the stand-in central server（代码转换不可用）." } });
         }
 
         private static string Cookie(string header, string name)

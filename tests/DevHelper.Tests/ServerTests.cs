@@ -27,9 +27,10 @@ namespace DevHelper.Tests
             return "http://127.0.0.1:" + Constants.Port + path;
         }
 
-        private static HttpWebResponse Get(string path, string host = null)
+        private static HttpWebResponse Get(string path, string host = null, string method = "GET")
         {
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Local(path));
+            req.Method = method;
             if (host != null) req.Host = host;
             try { return (HttpWebResponse)req.GetResponse(); }
             catch (WebException ex) { return (HttpWebResponse)ex.Response; }
@@ -63,6 +64,7 @@ namespace DevHelper.Tests
             File.WriteAllText(Constants.WorkDir + "/list/x.js", "x");
             File.WriteAllText(Constants.WorkDir + "/my file.txt", "spaced");
             File.WriteAllText(Constants.WorkDir + "/中文.txt", "zh");
+            File.WriteAllText(AppHost.Dir + "/outside.txt", "not served");
 
             HttpWebResponse first = Get("/a.txt");
             Assert.Equal(HttpStatusCode.OK, first.StatusCode);
@@ -78,7 +80,11 @@ namespace DevHelper.Tests
             HttpWebResponse missing = Get("/missing.html");
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
             Assert.Contains("404", Body(missing));
+            Assert.Equal(HttpStatusCode.NotFound, Get("/....//outside.txt").StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Get("/..%2foutside.txt").StatusCode);
             Assert.Equal(HttpStatusCode.Forbidden, Get("/a.txt", "other.example").StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, Get("/a.txt", "127.0.0.1.other.example").StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, Get("/api/heart", "other.example", "POST").StatusCode);
         }
 
         [Fact]
@@ -162,7 +168,7 @@ namespace DevHelper.Tests
         {
             JObject ok = Post("/code/cvb", new { code = "class A { }", requestedConversion = "cs2vbnet", _APPID = "1" });
             Assert.Equal("000000", (string)ok["code"]);
-            Assert.Contains("stand-in", (string)ok["rtn"]["data"]);
+            Assert.Contains("stand-in central server（代码转换不可用）", (string)ok["rtn"]["data"]);
             JObject bad = Post("/code/cvb", new { requestedConversion = "cs2vbnet" });
             Assert.Equal("999999", (string)bad["code"]);
             Assert.False(string.IsNullOrEmpty((string)bad["message"]));

@@ -200,7 +200,7 @@ namespace DevHelper.Tests
         }
 
         [Fact]
-        public void AppOpenDownloadsTheAppsFilesAndAnswersOk()
+        public void AppOpenDownloadsTheAppsFilesAndAnswersOkOrNo()
         {
             Directory.CreateDirectory(Path.Combine(AppHost.Dir, "files", "7"));
             File.WriteAllText(Path.Combine(AppHost.Dir, "files", "7", "app7.html"), "app seven");
@@ -210,6 +210,10 @@ namespace DevHelper.Tests
                 Assert.Equal("ok", (string)answer["flag"]);
                 Assert.Equal(7, (long)answer["head"]["appId"]);
                 Assert.Equal("app seven", File.ReadAllText(Path.Combine(Constants.WorkDir, "app7.html")));
+                // the file list is kept for a while: a file gone from the server since then fails to download
+                File.Delete(Path.Combine(AppHost.Dir, "files", "7", "app7.html"));
+                File.Delete(Path.Combine(Constants.WorkDir, "app7.html"));
+                Assert.Equal("no", (string)page.Ask("app.open", "7", "app.open")["flag"]);
             }
         }
 

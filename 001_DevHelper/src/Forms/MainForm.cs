@@ -338,9 +338,12 @@ namespace DevHelper.Forms
             if (File.Exists(Constants.WorkDir + image))
             {
                 Image img = Image.FromFile(Constants.WorkDir + image);
+                Image old = this.BackgroundImage;
                 this.BackgroundImage = img;
                 setForm.BackgroundImage = img;
                 panel1.BackgroundImage = img;
+                //释放上一张壁纸及其文件
+                if (old != null) old.Dispose();
                 UserConfigHelper.GetUserConfig().Wallpager = image;
                 UserConfigHelper.SaveUserConfig();
             }
@@ -486,9 +489,11 @@ namespace DevHelper.Forms
                             reloadFile = false;
                         });
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        // The callback never comes after an error: clear the guard here too.
+                        Logger.Error("恢复文件失败：" + ex.Message, ex);
+                        reloadFile = false;
                     }
 
                 }

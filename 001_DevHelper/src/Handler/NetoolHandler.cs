@@ -299,7 +299,7 @@ namespace DevHelper.Handler
             StringBuilder sb = new StringBuilder("");
             foreach (KeyValuePair<string, Newtonsoft.Json.Linq.JToken> jp in obj)
             {
-                sb.Append(jp.Key).Append("=").Append(jp.Value).Append("&");
+                sb.Append(System.Web.HttpUtility.UrlEncode(jp.Key)).Append("=").Append(System.Web.HttpUtility.UrlEncode(jp.Value.ToString())).Append("&");
             }
             return sb.ToString();
         }

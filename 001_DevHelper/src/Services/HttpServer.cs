@@ -33,6 +33,14 @@ namespace DevHelper.Services
 
         public override void OnPost(HttpRequest request, HttpResponse response)
         {
+            if (!IsLocal(request))
+            {
+                response.StatusCode = "403";
+                response.StatusDescription = "Please use this software locally.";
+                response.SetContent("<!DOCTYPE html><html><head><meta charset=\"UTF-8\"></head><body>请在本机使用此软件.</body></html>", Encoding.UTF8);
+                response.Send();
+                return;
+            }
             string str = Route(request, response);
             response.Headers["Server"] = "DaHttpServer";
             response.SetContent(str);
@@ -49,8 +57,7 @@ namespace DevHelper.Services
             String filename = request.URL;
             filename = filename.Replace("/", "\\").Replace("\\..", "").TrimStart('\\');
 
-            if ((request.UserHost.IndexOf(Constants.Domain) == -1 && (request.UserHost.IndexOf("127.0.0.1") == -1))
-                || request.UserAddress.IndexOf("127.0.0.1") == -1)
+            if (!IsLocal(request))
             {
                 response.StatusCode = "403";
                 response.StatusDescription = "Please use this software locally.";
@@ -71,7 +78,13 @@ namespace DevHelper.Services
             }
 
             string requestedFile = Path.Combine(ServerRoot, filename);
-            if (Path.GetExtension(requestedFile) != "")//是文件
+            //只提供网站根目录之内的文件（反斜杠在此也按目录分隔符解析）
+            string root = Path.GetFullPath(ServerRoot + Path.DirectorySeparatorChar);
+            if (!Path.GetFullPath(requestedFile.Replace('\\', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(root))
+            {
+                requestedFile = null;
+            }
+            if (requestedFile == null || Path.GetExtension(requestedFile) != "")//是文件（根目录之外的为 404）
             {
                 response = ResponseHander.FromFile(response, requestedFile, page404);
             }
@@ -100,6 +113,16 @@ namespace DevHelper.Services
 
         public override void OnDefault(HttpRequest request, HttpResponse response)
         { }
+
+        /// <summary>
+        /// 是否本机请求：Host 的主机名恰为 Constants.Domain 或 127.0.0.1，且客户端地址为 127.0.0.1
+        /// </summary>
+        private static bool IsLocal(HttpRequest request)
+        {
+            string host = request.UserHost.Split(':')[0];
+            return (host.Equals(Constants.Domain, StringComparison.OrdinalIgnoreCase) || host == "127.0.0.1")
+                && request.UserAddress.IndexOf("127.0.0.1") != -1;
+        }
 
         #region 自定义Servlet处理 
 

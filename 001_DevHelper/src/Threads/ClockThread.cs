@@ -20,6 +20,8 @@ namespace DevHelper.Threads
         private bool cut = true;
         //本地维护一个定时任务
         private Dictionary<string, JObject> clockDic = new Dictionary<string, JObject>();
+        //上次检测的时间
+        private long last;
 
         public static ClockThread Instance = new ClockThread();
 
@@ -80,12 +82,16 @@ namespace DevHelper.Threads
         {
             long execTime = 0;
             long now = RenroTia.ConvertDateTimeToLong();
-            foreach (JObject item in new List<JObject>(clockDic.Values))
+            if (last == 0) last = now - 1000;
+            List<JObject> items;
+            lock (clockDic) items = new List<JObject>(clockDic.Values);
+            foreach (JObject item in items)
             {
                 if (CommonUtils.ObjectToInt(item["status"]) == 1)
                 {
                     execTime = CommonUtils.ObjectToLong(item["execTime"]);
-                    if ((execTime - now) / 1000 == 0 && execTime >= now)
+                    //到点提醒：上次检测的一秒窗口之后、本次的一秒之内（检测间隔超过一秒也不漏过）
+                    if (execTime >= last + 1000 && execTime < now + 1000)
                     {
                         new ClockThreadMoniter(item, true).run();
                     }
@@ -95,28 +101,35 @@ namespace DevHelper.Threads
                     }
                 }
             }
+            last = now;
             flag = false;
         }
 
         public void update(JObject obj)
         {
             string rowId = "clock_" + CommonUtils.ObjectToLong(obj["rowId"]);
-            if (clockDic.ContainsKey(rowId))
+            lock (clockDic)
             {
-                clockDic[rowId] = obj;
-            }
-            else
-            {
-                clockDic.Add(rowId, obj);
+                if (clockDic.ContainsKey(rowId))
+                {
+                    clockDic[rowId] = obj;
+                }
+                else
+                {
+                    clockDic.Add(rowId, obj);
+                }
             }
         }
 
         public void delete(long rowId)
         {
             string key = "clock_" + rowId;
-            if (clockDic.ContainsKey(key))
+            lock (clockDic)
             {
-                clockDic.Remove(key);
+                if (clockDic.ContainsKey(key))
+                {
+                    clockDic.Remove(key);
+                }
             }
         }
 
@@ -127,10 +140,13 @@ namespace DevHelper.Threads
             HttpResponse res = HttpHelper.Post("/clock/all", para, 15000, 15000);
             if (res.response.success && res.response.code == "000000")
             {
-                clockDic.Clear();
-                foreach (JObject obj in (JArray)res.response.rtn["data"])
+                lock (clockDic)
                 {
-                    clockDic.Add("clock_" + CommonUtils.ObjectToLong(obj["rowId"]), obj);
+                    clockDic.Clear();
+                    foreach (JObject obj in (JArray)res.response.rtn["data"])
+                    {
+                        clockDic.Add("clock_" + CommonUtils.ObjectToLong(obj["rowId"]), obj);
+                    }
                 }
             }
         }

@@ -26,6 +26,8 @@ namespace DevHelper.Threads
         private bool cut=true;
         //持久化邮件
         private Dictionary<string, JObject> emailDic= new Dictionary<string, JObject>();
+        //上次检测的时间
+        private long last;
 
         public static EmailBatchThread Instance = new EmailBatchThread();
         /// <summary>
@@ -83,12 +85,16 @@ namespace DevHelper.Threads
         {
             long execTime = 0;
             long now = RenroTia.ConvertDateTimeToLong();
-            foreach (JObject item in new List<JObject>(emailDic.Values))
+            if (last == 0) last = now - 1000;
+            List<JObject> items;
+            lock (emailDic) items = new List<JObject>(emailDic.Values);
+            foreach (JObject item in items)
             {
                 if (CommonUtils.ObjectToInt(item["status"]) == 1)
                 {
                     execTime = CommonUtils.ObjectToLong(item["execTime"]);
-                    if ((execTime - now) / 1000 == 0 && execTime >= now)
+                    //到点提醒：上次检测的一秒窗口之后、本次的一秒之内（检测间隔超过一秒也不漏过）
+                    if (execTime >= last + 1000 && execTime < now + 1000)
                     {
                         new EmailBatchMoniter(item, true).run();
                     }
@@ -111,28 +117,35 @@ namespace DevHelper.Threads
                     }
                 }
             }
+            last = now;
             flag = false;
         }
 
         public void update(JObject obj)
         {
             string rowId = "email_" + CommonUtils.ObjectToLong(obj["rowId"]);
-            if (emailDic.ContainsKey(rowId))
+            lock (emailDic)
             {
-                emailDic[rowId] = obj;
-            }
-            else
-            {
-                emailDic.Add(rowId, obj);
+                if (emailDic.ContainsKey(rowId))
+                {
+                    emailDic[rowId] = obj;
+                }
+                else
+                {
+                    emailDic.Add(rowId, obj);
+                }
             }
         }
 
         public void delete(long rowId)
         {
             string key = "email_" + rowId;
-            if (emailDic.ContainsKey(key))
+            lock (emailDic)
             {
-                emailDic.Remove(key);
+                if (emailDic.ContainsKey(key))
+                {
+                    emailDic.Remove(key);
+                }
             }
         }
 
@@ -145,10 +158,13 @@ namespace DevHelper.Threads
             HttpResponse res = HttpHelper.Post("/email/get", para, 15000, 15000);
             if (res.response.success && res.response.code == "000000")
             {
-                emailDic.Clear();
-                foreach (JObject obj in (JArray)res.response.rtn["data"])
+                lock (emailDic)
                 {
-                    emailDic.Add("email_" + CommonUtils.ObjectToLong(obj["rowId"]), obj);
+                    emailDic.Clear();
+                    foreach (JObject obj in (JArray)res.response.rtn["data"])
+                    {
+                        emailDic.Add("email_" + CommonUtils.ObjectToLong(obj["rowId"]), obj);
+                    }
                 }
             }
         }

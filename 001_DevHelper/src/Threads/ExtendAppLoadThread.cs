@@ -55,7 +55,7 @@ namespace DevHelper.Threads
             if (data is JArray)
             {
                 JArray arr = (JArray)data;
-                FileDownloadThread.Create(arr.Count);
+                FileDownloadThread.Batch batch = FileDownloadThread.Create(arr.Count);
                 int num = 0;
                 foreach (JObject item in arr)
                 {
@@ -70,17 +70,17 @@ namespace DevHelper.Threads
                     string path = Constants.WorkDir + dir;
                     if (!IsUnderWorkDir(path))
                     {
-                        FileDownloadThread.Ok();
+                        FileDownloadThread.Ok(batch);
                         continue;
                     }
                     if (!CommonUtils.FileCheckMd5(path, md5))
                     {
                         YSFile.CreateDir(path.Substring(0, path.LastIndexOf("/")));
-                        ThreadPool.QueueUserWorkItem(new FileDownloadThread(++num, realurl, path).Run);
+                        ThreadPool.QueueUserWorkItem(new FileDownloadThread(batch, ++num, realurl, path).Run);
                     }
                     else
                     {
-                        FileDownloadThread.Ok();
+                        FileDownloadThread.Ok(batch);
                     }
                 }
 
@@ -92,7 +92,7 @@ namespace DevHelper.Threads
                         while (loop > 0)
                         {
                             loop--;
-                            if (FileDownloadThread.IsFinish())
+                            if (FileDownloadThread.IsFinish(batch))
                             {
                                 finish();
                                 return;
@@ -218,7 +218,6 @@ namespace DevHelper.Threads
                     else
                     {
                         Console.WriteLine(path + "==> 恢复");
-                        FileDownloadThread.Ok();
                         call();
                     }
                     break;

@@ -9,34 +9,41 @@ namespace DevHelper.Threads
 {
     public class FileDownloadThread
     {
-
-        private static int max = 0;
-        private static int num = 0;
+        /// <summary>
+        /// 一批下载的文件数、已完成数（成功或失败）及失败数；每批各自计数，同时进行的几批互不影响
+        /// </summary>
+        public class Batch
+        {
+            public int max = 0;
+            public int num = 0;
+            public int failed = 0;
+        }
 
         private static readonly object locker = new object();
 
+        private readonly Batch batch;
         private readonly int i;
         private readonly string url = "";
         private readonly string file = "";
 
-        public FileDownloadThread(int index, string url, string savepath)
+        public FileDownloadThread(Batch batch, int index, string url, string savepath)
         {
+            this.batch = batch;
             i = index;
             this.url = url;
             this.file = savepath;
         }
 
-        public static void Create(int count)
+        public static Batch Create(int count)
         {
-            max = count;
-            num = 0;
+            return new Batch { max = count };
         }
 
-        public static void Ok()
+        public static void Ok(Batch batch)
         {
             lock (locker)
             {
-                num++;
+                batch.num++;
             }
         }
 
@@ -47,17 +54,28 @@ namespace DevHelper.Threads
             {
                 lock(locker)
                 {
-                    num++;
+                    batch.num++;
                 }
             }
             else
             {
-                num++;
+                lock (locker)
+                {
+                    batch.num++;
+                    batch.failed++;
+                }
             }
         }
-        public static bool IsFinish()
+        public static bool IsFinish(Batch batch)
         {
-            return max <= num;
+            return batch.max <= batch.num;
+        }
+        /// <summary>
+        /// 批中是否有文件下载失败
+        /// </summary>
+        public static bool IsFailed(Batch batch)
+        {
+            return batch.failed > 0;
         }
         public static bool DownLoadFile(string URL, string Filename, int count)
         {
@@ -72,25 +90,26 @@ namespace DevHelper.Threads
                     }
                 }catch{ }
                 
-                //开始下载..
-                HttpWebResponse r=(HttpWebResponse)((HttpWebRequest)HttpWebRequest.Create(URL)).GetResponse();
-        
-                long totalLength = r.ContentLength;
-                Stream str= r.GetResponseStream();
-                Stream stw = new FileStream(Filename, FileMode.Create);
-                long totalDownloadByte = 0;
-
-                byte[] by= new byte[1024];
-                int i= str.Read(by,0,by.Length);
-                while (i > 0)
+                //开始下载..（出错时也关闭响应与文件，重试才能再打开同一文件）
+                using (HttpWebResponse r=(HttpWebResponse)((HttpWebRequest)HttpWebRequest.Create(URL)).GetResponse())
+                using (Stream str= r.GetResponseStream())
+                using (Stream stw = new FileStream(Filename, FileMode.Create))
                 {
-                    totalDownloadByte = (long)i + totalDownloadByte;
-                    Application.DoEvents();
-                    stw.Write(by,0,i);
-                    i = str.Read(by, 0, by.Length);
+                    long totalLength = r.ContentLength;
+                    long totalDownloadByte = 0;
+
+                    byte[] by= new byte[1024];
+                    int i= str.Read(by,0,by.Length);
+                    while (i > 0)
+                    {
+                        totalDownloadByte = (long)i + totalDownloadByte;
+                        Application.DoEvents();
+                        stw.Write(by,0,i);
+                        i = str.Read(by, 0, by.Length);
+                    }
+                    stw.Close();
+                    str.Close();
                 }
-                stw.Close();
-                str.Close();
                 return true;
             }
             catch (Exception e)
@@ -122,8 +141,8 @@ namespace DevHelper.Threads
         }
         public void Start(SingleFileDownloadCall call)
         {
-            FileDownloadThread.Create(1);
-            ThreadPool.QueueUserWorkItem(new FileDownloadThread(1, url, savepath).Run);
+            FileDownloadThread.Batch batch = FileDownloadThread.Create(1);
+            ThreadPool.QueueUserWorkItem(new FileDownloadThread(batch, 1, url, savepath).Run);
 
             ThreadPool.QueueUserWorkItem(delegate(Object a)
             {
@@ -131,9 +150,9 @@ namespace DevHelper.Threads
                 while (loop > 0)
                 {
                     loop--;
-                    if (FileDownloadThread.IsFinish())
+                    if (FileDownloadThread.IsFinish(batch))
                     {
-                        call(true);
+                        call(!FileDownloadThread.IsFailed(batch));
                         return;
                     }
                     Thread.Sleep(5);

@@ -53,7 +53,7 @@ namespace DevHelper.Threads
             if (data is JArray)
             {
                 JArray arr = (JArray)data;
-                FileDownloadThread.Create(arr.Count);
+                FileDownloadThread.Batch batch = FileDownloadThread.Create(arr.Count);
                 int num = 0;
                 foreach (JObject item in arr)
                 {
@@ -68,17 +68,17 @@ namespace DevHelper.Threads
                     string path = Constants.WorkDir + dir;
                     if (!IsUnderWorkDir(path))
                     {
-                        FileDownloadThread.Ok();
+                        FileDownloadThread.Ok(batch);
                         continue;
                     }
                     if (!CommonUtils.FileCheckMd5(path, md5))
                     {
                         YSFile.CreateDir(path.Substring(0, path.LastIndexOf("/")));
-                        ThreadPool.QueueUserWorkItem(new FileDownloadThread(++num, realurl, path).Run);
+                        ThreadPool.QueueUserWorkItem(new FileDownloadThread(batch, ++num, realurl, path).Run);
                     }
                     else
                     {
-                        FileDownloadThread.Ok();
+                        FileDownloadThread.Ok(batch);
                     }
                 }
 
@@ -90,9 +90,9 @@ namespace DevHelper.Threads
                         while (loop > 0)
                         {
                             loop--;
-                            if (FileDownloadThread.IsFinish())
+                            if (FileDownloadThread.IsFinish(batch))
                             {
-                                client.Send("app.open", "ok", null, para);
+                                client.Send("app.open", FileDownloadThread.IsFailed(batch) ? "no" : "ok", null, para);
                                 return;
                             }
                             Thread.Sleep(5);

@@ -143,14 +143,14 @@ namespace DevHelper.Utils
             text = text.Substring(0, text.Length - 1);
 
             string[] ts = text.Split(';');
-            byte[] bs = new byte[ts.Length];
+            char[] bs = new char[ts.Length];
 
             for (int i = 0, l = ts.Length; i < l; i++)
             {
-                bs[i] = (byte)Convert.ToInt32(ts[i]);
+                bs[i] = (char)Convert.ToInt32(ts[i]);
             }
 
-            return Encoding.ASCII.GetString(bs);
+            return new string(bs);
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace DevHelper.Utils
         {
             StringBuilder sb = new StringBuilder();
 
-            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            char[] bytes = text.ToCharArray();
             for (int i = 0, l = bytes.Length; i < l; i++)
             {
                 sb.Append("&" + "#" + (int)bytes[i] + ";");
@@ -193,12 +193,14 @@ namespace DevHelper.Utils
             string md5 = "";
             if (File.Exists(filePath))
             {
-                FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read,
-                    FileShare.Read);
-                MD5CryptoServiceProvider md5Provider = new MD5CryptoServiceProvider();
-                md5 = System.BitConverter.ToString(md5Provider.ComputeHash(stream));
-                md5 = md5.Replace("-", "");
-                stream.Close();
+                using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read,
+                    FileShare.Read))
+                using (MD5CryptoServiceProvider md5Provider = new MD5CryptoServiceProvider())
+                {
+                    md5 = System.BitConverter.ToString(md5Provider.ComputeHash(stream));
+                    md5 = md5.Replace("-", "");
+                    stream.Close();
+                }
             }
             return md5;
         }

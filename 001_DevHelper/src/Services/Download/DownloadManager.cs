@@ -93,6 +93,7 @@ namespace DevHelper.Services.Download
 
                 _currentDownloadTotalBytes = 0;
                 _currentDownloadBytesSinceStopWatch = 0;
+                _cancelDownload = false;
 
                 using (MyWebClient webClient = new MyWebClient())
                 {
@@ -201,6 +202,11 @@ namespace DevHelper.Services.Download
 
 
                 File.Move(downloadingFileName, fileName);
+            }
+            else
+            {
+                //失败或取消：删除临时文件
+                CommonUtils.DeleteFileIfExists(downloadingFileName);
             }
 
             return success;

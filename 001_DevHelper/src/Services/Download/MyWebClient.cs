@@ -68,6 +68,7 @@ namespace DevHelper.Services.Download
                 throw new ArgumentNullException("request");
 
             Uri requestUri = request.RequestUri;
+            string method = request.Method;
 
             if (this.CustomWebProxy != null)
             {
@@ -75,6 +76,9 @@ namespace DevHelper.Services.Download
                 WebResponse response = SubmitWebRequest(request);
                 if (response != null)
                     return response;
+                //已提交的请求不能再设置代理：以同一方法新建请求再试
+                request = GetWebRequest(requestUri);
+                request.Method = method;
             }
 
             if (WebRequest.DefaultWebProxy != null)
@@ -84,8 +88,10 @@ namespace DevHelper.Services.Download
                 WebResponse response = SubmitWebRequest(request);
                 if (response != null)
                     return response;
+                request = GetWebRequest(requestUri);
+                request.Method = method;
             }
-            return GetWebRequest(requestUri).GetResponse();
+            return request.GetResponse();
         }
 
         /// <summary>

@@ -81,7 +81,12 @@ namespace DevHelper.Services.Servlet
                     WebSocket.InnerWsSocket iws = new WebSocket.InnerWsSocket();
                     iws.open();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    //本地保存、刷新服务、界面或连接出错：记录并告知页面
+                    request.Logger.Error("登录后本地处理失败：" + ex.Message, ex);
+                    rtnObj.No("999999", "登录失败：" + ex.Message);
+                }
             }
             return rtnObj;
         }

@@ -86,7 +86,7 @@ namespace DevHelper.Services.Servlet
                             if(icon.Equals("favicon.ico"))
                             {
                                 icon = url.Substring(0, url.IndexOf("/", 9)+1) + icon;
-                            }else if(icon.Substring(0,2)=="./")
+                            }else if(icon.StartsWith("./"))
                             {
                                 icon = url.Substring(0, url.IndexOf("/", 9) + 1) + icon.Substring(2);
                             }
