@@ -50,9 +50,9 @@ namespace GarlaVan
                 }
                 catch (Exception)
                 {
-                    // Any read failure discards what was already read, so the caller gets an empty
-                    // array, the same as for an empty body.
-                    result = new byte[] { };
+                    // A read failure reaches the caller, so a broken body is not taken for an
+                    // empty one.
+                    throw;
                 }
 
                 return result;
@@ -121,17 +121,26 @@ namespace GarlaVan
                 // Domain keys may start with a dot, which is trimmed so the key can serve as a URI
                 // host.
                 var domain = (key as string).TrimStart('.');
-                foreach (Cookie cookie in container.GetCookies(new Uri("http://" + domain)))
+                // Each domain's PathList keeps its cookies by path in the non-public m_list; every
+                // path is queried, so cookies set for a path below the root are found too.
+                var pathList = table[key];
+                var paths = (System.Collections.SortedList)pathList.GetType().InvokeMember("m_list",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.GetField | System.Reflection.BindingFlags.Instance,
+                    null, pathList, new object[] { });
+                foreach (string path in paths.Keys)
                 {
-                    cookies.Add(cookie);
-                }
+                    foreach (Cookie cookie in container.GetCookies(new Uri("http://" + domain + path)))
+                    {
+                        cookies.Add(cookie);
+                    }
 
-                // The https query also returns Secure cookies, but non-secure cookies come back
-                // from both queries and so appear twice. Only cookies whose path matches the root
-                // are returned.
-                foreach (Cookie cookie in container.GetCookies(new Uri("https://" + domain)))
-                {
-                    cookies.Add(cookie);
+                    // The https query also returns Secure cookies, but non-secure cookies come back
+                    // from both queries, and cookies of a parent path from every path below it, so
+                    // a cookie may appear more than once.
+                    foreach (Cookie cookie in container.GetCookies(new Uri("https://" + domain + path)))
+                    {
+                        cookies.Add(cookie);
+                    }
                 }
             }
 

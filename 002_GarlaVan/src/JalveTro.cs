@@ -102,14 +102,14 @@ namespace GarlaVan
         public static void UnRegist(IntPtr hWnd, HotKeyCallBackHanlder callBack)
         {
             //取消注册热键
-            foreach (var item in hotKeyHanlders)
+            foreach (var item in new List<KeyValuePair<int, HotKeyCallBackHanlder>>(hotKeyHanlders))
             {
-                // Delegate equality: if one callback was stored under several ids, only the first
-                // one enumerated is released.
+                // Delegate equality: every id the callback was stored under is released and
+                // removed from the table (a copy is walked, since the table changes).
                 if (item.Value == callBack)
                 {
                     UnregisterHotKey(hWnd, item.Key);
-                    return;
+                    hotKeyHanlders.Remove(item.Key);
                 }
             }
         }

@@ -2,8 +2,8 @@
  * Produces verification-code images and the random strings they show. CreateVerifyCode or
  * GenerateRandomString makes the text. CreateImageCode paints it over a random two-colour gradient
  * with optional random lines, and CreateImageOnPage passes the result through TwistImage's sine
- * shift and outlines an ellipse on it. KiRotate turns a bitmap around a pivot taken from
- * GetRotatedBounds, and ShowValidationCode builds a seeded gradient bitmap. getCurrCode returns the
+ * shift and outlines an ellipse on it. KiRotate turns a bitmap about its centre, and
+ * ShowValidationCode draws a random string in black on white and twists it. getCurrCode returns the
  * last code CreateVerifyCode made. Every drawing method reads the shared settings in the fields, so
  * Fonts, Colors and BackgroundColor must be set before any image method is called.
  */
@@ -130,7 +130,10 @@ namespace GarlaVan
             Bitmap destBmp = new Bitmap(srcBmp.Width, srcBmp.Height);
 
             Graphics graph = Graphics.FromImage(destBmp);
-            graph.FillRectangle(new SolidBrush(this.backgroundColor), 0, 0, destBmp.Width, destBmp.Height);
+            using (SolidBrush brush = new SolidBrush(this.backgroundColor))
+            {
+                graph.FillRectangle(brush, 0, 0, destBmp.Width, destBmp.Height);
+            }
             graph.Dispose();
 
             // One full sine period spans this length, which is the axis the position is measured
@@ -177,21 +180,21 @@ namespace GarlaVan
 
             Bitmap baseMap = new Bitmap(codeSize, this.fontSize + this.padding);
             Graphics g = Graphics.FromImage(baseMap);
+            // Set before any drawing, so the gradient, text and lines below use them.
+            g.SmoothingMode = SmoothingMode.HighQuality;
+            g.InterpolationMode = InterpolationMode.Bicubic;
+            g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 
             // Time-seeded, so calls made within the same clock tick repeat the same fonts, colours
             // and angle.
             Random r = new Random();
 
-            //创建字体
-            Font[] fts = 
-			{
-				new Font(this.fonts[0],fontSize,FontStyle.Bold),
-				new Font(this.fonts[1],fontSize,FontStyle.Bold),
-				new Font(this.fonts[2],fontSize,FontStyle.Bold),
-				new Font(this.fonts[3],fontSize,FontStyle.Bold),
-				new Font(this.fonts[4],fontSize,FontStyle.Bold),
-				new Font(this.fonts[5],fontSize,FontStyle.Bold)
-			};
+            //创建字体：Fonts 中每个名称一种
+            Font[] fts = new Font[this.fonts.Length];
+            for (int i = 0; i < fts.Length; i++)
+            {
+                fts[i] = new Font(this.fonts[i], fontSize, FontStyle.Bold);
+            }
 
             LinearGradientBrush lgbrsh = new LinearGradientBrush(new Rectangle(0,0,
                 baseMap.Width, baseMap.Height),
@@ -206,13 +209,12 @@ namespace GarlaVan
 
             for (int i = 0; i < code.Length; i++)
             {
-                // Index into fts; this is valid only while Fonts holds exactly six names, matching
-                // the six fonts built above.
+                // Index into fts, which holds one font for each name in Fonts.
                 str = r.Next(fonts.Length).ToString();
                 int mm = Convert.ToInt32(str);
                 g.DrawString(code[i].ToString(),
                     fts[mm],
-                    new SolidBrush(Color.White),
+                    Brushes.White,
                     (float)i * (fontSize + padding),
                     0f);
 
@@ -220,25 +222,32 @@ namespace GarlaVan
                 {
                     // A zero-width pen draws a one-pixel line between two random points inside the
                     // image.
-                    g.DrawLine(new Pen(chaosColor, 0), new Point(r.Next(baseMap.Width), r.Next(baseMap.Height)), new Point(r.Next(baseMap.Width), r.Next(baseMap.Height)));
+                    using (Pen chaosPen = new Pen(chaosColor, 0))
+                    {
+                        g.DrawLine(chaosPen, new Point(r.Next(baseMap.Width), r.Next(baseMap.Height)), new Point(r.Next(baseMap.Width), r.Next(baseMap.Height)));
+                    }
                 }
             }
-            g.SmoothingMode = SmoothingMode.HighQuality;
-            g.InterpolationMode = InterpolationMode.Bicubic;
-            g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
+            lgbrsh.Dispose();
+            foreach (Font ft in fts)
+            {
+                ft.Dispose();
+            }
+            g.Dispose();
 
             return baseMap;
         }
         /// <summary>
-        /// Renders code through CreateImageCode and twists it horizontally, with amplitude and
-        /// phase each between -1 and 1 and a random sign. It then outlines, in Colors[0], an
-        /// ellipse touching all four edges.
+        /// Renders code through CreateImageCode and twists it horizontally, with an amplitude of 2
+        /// to 4 pixels and a phase of up to 1 radian, each with a random sign. It then outlines, in
+        /// Colors[0], an ellipse touching all four edges.
         /// </summary>
         public Bitmap CreateImageOnPage(string code)
         {
             Bitmap image = CreateImageCode(code);
             Random rand = new Random();
-            Bitmap bitmap = TwistImage(image, true, rand.NextDouble() * (rand.Next() % 2 == 0 ? -1 : 1), rand.NextDouble() * (rand.Next() % 2 == 0 ? -1 : 1));
+            Bitmap bitmap = TwistImage(image, true, (2 + rand.NextDouble() * 2) * (rand.Next() % 2 == 0 ? -1 : 1), rand.NextDouble() * (rand.Next() % 2 == 0 ? -1 : 1));
+            image.Dispose();
             GraphicsPath path = new GraphicsPath();
             Graphics g = Graphics.FromImage(bitmap);
             g.SmoothingMode = SmoothingMode.AntiAlias;
@@ -250,6 +259,9 @@ namespace GarlaVan
             Pen pen = new Pen(this.colors[0]);
             g.DrawPath(pen, path);
             path.CloseAllFigures();
+            pen.Dispose();
+            path.Dispose();
+            g.Dispose();
             return bitmap;
         }
         /// <summary>
@@ -279,12 +291,12 @@ namespace GarlaVan
                 {
                     number = next(int.MaxValue);
 
-                    // An even draw yields a digit from number % 10, and an odd draw a capital
-                    // letter from number % 26. For example, 1234 gives '4' and 27 gives 'B'.
+                    // An even draw yields a digit from number / 2 % 10, and an odd draw a capital
+                    // letter from number / 2 % 26. For example, 1234 gives '7' and 27 gives 'N'.
                     if (number % 2 == 0)
-                        code = (char)('0' + (char)(number % 10));
+                        code = (char)('0' + (char)(number / 2 % 10));
                     else
-                        code = (char)('A' + (char)(number % 26));
+                        code = (char)('A' + (char)(number / 2 % 26));
 
                     checkCode += code.ToString();
                 }
@@ -317,8 +329,8 @@ namespace GarlaVan
             Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
             Point center = new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
 
-            // Matrix operations prepend by default, so each point is first shifted by rectf.X,
-            // then rotated, then moved to the pivot built below.
+            // Matrix operations prepend by default, so each point is first moved so that center is
+            // at the origin, then rotated, then moved back to center.
             Matrix mtrx = new Matrix();
 
             //get a new rotated rectangle
@@ -329,13 +341,11 @@ namespace GarlaVan
 
             Bitmap destBmp = new Bitmap(bmp.Width, bmp.Height);
 
-            // The pivot is half the rotated bounds' width and height, not half the source size.
+            // The pivot is the source's centre, which is also the centre of the same-size canvas.
             Graphics graph = Graphics.FromImage(destBmp);
 
             graph.FillRectangle(new SolidBrush(backgroundColor), 0, 0, destBmp.Width, destBmp.Height);
             // now rotate and draw our image
-
-            center = new Point((int)rectf.Width / 2, (int)rectf.Height / 2);
 
             // reset our matrix
 
@@ -351,7 +361,7 @@ namespace GarlaVan
 
             // translate back to original center
 
-            mtrx.Translate(rectf.X, 0);
+            mtrx.Translate(-center.X, -center.Y);
 
             // set matrix
 
@@ -563,10 +573,15 @@ namespace GarlaVan
                 {
                     pen.DashCap = System.Drawing.Drawing2D.DashCap.Triangle;
                 }
+                //绘制验证码文字
+                using (Font font = new Font(FontFamily.GenericSansSerif, fontSize, FontStyle.Bold, GraphicsUnit.Pixel))
+                {
+                    graph.DrawString(randomString, font, Brushes.Black, 0, 0);
+                }
 
-                //创建按规定大小位图
+                //创建按规定大小位图（24 位：Mono 的 GDI+ 不能在 16 位位图上绘图）
 
-                fixedSizeBmp = new Bitmap((int)width, (int)height, PixelFormat.Format16bppRgb555);
+                fixedSizeBmp = new Bitmap((int)width, (int)height, PixelFormat.Format24bppRgb);
                 //创建图形
                 fixedGraph = Graphics.FromImage(fixedSizeBmp);
                 //绘制原始图像
@@ -585,9 +600,14 @@ namespace GarlaVan
                         Color.White,
                          (float)(rnd.Next(60, 120)));
                 fixedGraph.FillRectangle(brush2, new Rectangle(0, 0, fixedSizeBmp.Width + iOffset, fixedSizeBmp.Height + iOffsetY));
-                fixedGraph.DrawImage(fixedSizeBmp, new Point(0, 0));
-                TwistImage(fixedSizeBmp, true, rnd.NextDouble() * (rnd.Next() % 2 == 0 ? -1 : 1), 0);
+                // The original image, with the text, goes over the fill and is then twisted.
+                fixedGraph.DrawImage(originalBmp, new Point(0, 0));
+                Bitmap twistedBmp = TwistImage(fixedSizeBmp, true, (2 + rnd.NextDouble() * 2) * (rnd.Next() % 2 == 0 ? -1 : 1), 0);
+                brush2.Dispose();
                 fixedGraph.Dispose();
+                fixedSizeBmp.Dispose();
+                fixedSizeBmp = twistedBmp;
+                graph.Dispose();
                 originalBmp.Dispose();
                 break;
             }

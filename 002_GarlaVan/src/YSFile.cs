@@ -56,11 +56,10 @@ namespace GarlaVan
             foreach (string file in files)
             {
                 FileStream fileStream = null;
-                // The first missing path ends the whole loop. The archive is still finished,
-                // holding only the files before it.
+                // A missing path is skipped; the files after it still go into the archive.
                 if (File.Exists(file) == false)
                 {
-                    break;
+                    continue;
                 }
 
                 try
@@ -108,10 +107,12 @@ namespace GarlaVan
             // Any failure, including an entry that resolves outside fileDir, returns "-3" in place
             // of a folder name.
             string rootFile = " ";
+            ZipInputStream s = null;
+            FileStream streamWriter = null;
             try
             {
                 //读取压缩文件(zip文件)，准备解压缩
-                ZipInputStream s = new ZipInputStream(File.OpenRead(TargetFile.Trim()));            
+                s = new ZipInputStream(File.OpenRead(TargetFile.Trim()));            
                 ZipEntry theEntry;
                 string path = fileDir;
                 //解压出来的文件保存的路径
@@ -165,7 +166,7 @@ namespace GarlaVan
 
                         Directory.CreateDirectory(dirPath);
                       
-                        FileStream streamWriter = File.Create(entryPath);
+                        streamWriter = File.Create(entryPath);
                         //创建文件
 
                         int size = 2048;
@@ -195,6 +196,9 @@ namespace GarlaVan
             }
             catch (System.Exception ex)
             {
+                // 出错时关闭仍打开的解压文件和压缩文件
+                if (streamWriter != null) streamWriter.Close();
+                if (s != null) s.Close();
                 return "-3";
             }
             return rootFile;
@@ -436,15 +440,17 @@ namespace GarlaVan
         public static string readFileToString(string filePath, bool isDecypt = false, string key = "1")
         {
             string result = "";
+            string textPath = null;
             try
             {
                 //如果文件被加密，解密
                 if (isDecypt == true)
                 {
                     // The plaintext is written next to the source as filePath + ".txt", replacing
-                    // any file of that name. It stays on disk after reading.
-                    DecryptFile(filePath, filePath + ".txt", key);
-                    filePath = filePath + ".txt";
+                    // any file of that name, and removed again once read (or on failure).
+                    textPath = filePath + ".txt";
+                    DecryptFile(filePath, textPath, key);
+                    filePath = textPath;
                 }
 
                 //读取文件到字符串
@@ -455,6 +461,10 @@ namespace GarlaVan
             catch (System.Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                if (textPath != null && File.Exists(textPath)) File.Delete(textPath);
             }
 
             return result;

@@ -52,8 +52,10 @@ namespace GarlaVan
                 }
                 else
                 {
-                    WebClient Jywc = new WebClient();
-                    Jywc.DownloadFile(url, path);
+                    using (WebClient Jywc = new WebClient())
+                    {
+                        Jywc.DownloadFile(url, path);
+                    }
 
                     string md5m = YSTool.EncryptWithMD5(YSFile.FileMD5(path));
                     if (YSStr.EqualsIgnoreCase(md5m, Path.GetFileNameWithoutExtension(path)))
@@ -82,7 +84,7 @@ namespace GarlaVan
             {
                 Ping p = new Ping();
                 IPAddress[] HostIP = Dns.GetHostAddresses("www.baidu.com");
-                PingReply PR= p.Send(HostIP[0], 34);
+                PingReply PR= p.Send(HostIP[0], 1000);
                 if(PR.Status== IPStatus.Success)
                 {
                     return true;

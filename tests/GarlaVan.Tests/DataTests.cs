@@ -28,7 +28,8 @@ namespace GarlaVan.Tests
             Directory.CreateDirectory(src + "\\sub");
             File.WriteAllText(src + "\\a.txt", "alpha");
             File.WriteAllText(src + "\\sub\\b.txt", "beta");
-            YSFile.ZipFile(src, dir + "\\x.zip", new List<string> { src + "\\a.txt", src + "\\sub\\b.txt" });
+            // A missing path is skipped, not the end of the list.
+            YSFile.ZipFile(src, dir + "\\x.zip", new List<string> { src + "\\none.txt", src + "\\a.txt", src + "\\sub\\b.txt" });
 
             Assert.Equal("sub", YSFile.unZipFile(dir + "\\x.zip", dir + "\\out\\"));
             Assert.Equal("alpha", File.ReadAllText(dir + "\\out\\a.txt"));
@@ -61,7 +62,7 @@ namespace GarlaVan.Tests
             Assert.False(File.Exists(dir + "\\t.dat.txt"));
             Assert.DoesNotContain("值", File.ReadAllText(dir + "\\t.dat"));
             Assert.Equal("{\"k\":\"值\"}", YSFile.readFileToString(dir + "\\t.dat", true, "key16-0123456789"));
-            Assert.Equal("{\"k\":\"值\"}", YSFile.readFileToString(dir + "\\t.dat.txt"));
+            Assert.False(File.Exists(dir + "\\t.dat.txt"));   // no plaintext left beside it
         }
 
         [Fact]
@@ -79,8 +80,8 @@ namespace GarlaVan.Tests
         {
             LordaLor lor = new LordaLor
             {
-                FontSize = 16, Padding = 4, Chaos = true, ChaosColor = Color.Gray, BackgroundColor = Color.White,
-                Fonts = new[] { "Arial", "Verdana", "Georgia", "Courier New", "Tahoma", "Times New Roman" },
+                FontSize = 16, Padding = 4, Chaos = true, ChaosColor = Color.Gray, BackgroundColor = Color.FromArgb(1, 2, 3),
+                Fonts = new[] { "Arial", "Verdana" },
                 Colors = new[] { Color.Red, Color.Blue, Color.Green },
                 CodeSerial = "ABC"
             };
@@ -95,13 +96,34 @@ namespace GarlaVan.Tests
             {
                 Assert.Equal(new Size(80, 20), img.Size);
                 // White text over a gradient of the (non-white) Colors.
-                int white = 0;
-                for (int x = 0; x < img.Width; x++)
-                    for (int y = 0; y < img.Height; y++)
-                        if (img.GetPixel(x, y).GetBrightness() > 0.9f) white++;
-                Assert.InRange(white, 10, img.Width * img.Height / 2);
+                Assert.InRange(Count(img, c => c.GetBrightness() > 0.9f), 10, img.Width * img.Height / 2);
+                Assert.True(Count(img, c => c.ToArgb() == lor.BackgroundColor.ToArgb()) > 0);   // twisted: rows shifted off an edge
+            }
+            using (Bitmap img = lor.ShowValidationCode(1, 4, 20, LordaLor.RandomStringMode.Digital, Color.White))
+            {
+                Assert.True(Count(img, c => c.GetBrightness() < 0.5f && c.R == c.B) > 20);   // the code is drawn, in black
+                Assert.True(Count(img, c => c.ToArgb() == lor.BackgroundColor.ToArgb()) > 0);   // and twisted
+            }
+            using (Bitmap src = new Bitmap(20, 10))
+            {
+                using (Graphics g = Graphics.FromImage(src)) { g.Clear(Color.Red); g.FillRectangle(Brushes.Blue, 10, 0, 10, 10); }
+                using (Bitmap same = lor.KiRotate(src, 0))
+                using (Bitmap turned = lor.KiRotate(src, 180))
+                {
+                    Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb(), Color.Blue.ToArgb(), Color.Red.ToArgb() },
+                        new[] { same.GetPixel(2, 2), same.GetPixel(17, 7), turned.GetPixel(2, 2), turned.GetPixel(17, 7) }.Select(c => c.ToArgb()));
+                }
             }
             Assert.Matches("^[0-9a-zA-Z]{15}$", YSString.getRandomStr(15));
+        }
+
+        private static int Count(Bitmap img, Func<Color, bool> match)
+        {
+            int n = 0;
+            for (int x = 0; x < img.Width; x++)
+                for (int y = 0; y < img.Height; y++)
+                    if (match(img.GetPixel(x, y))) n++;
+            return n;
         }
 
         [Fact]

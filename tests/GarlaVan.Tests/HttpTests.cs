@@ -50,7 +50,7 @@ namespace GarlaVan.Tests
                 HttpListenerResponse resp = c.Response;
                 byte[] body = new byte[0];
                 string path = req.Url.AbsolutePath;
-                if (path == "/login") resp.AppendHeader("Set-Cookie", "sid=s123; path=/");
+                if (path == "/login") { resp.AppendHeader("Set-Cookie", "sid=s123; path=/"); resp.AppendHeader("Set-Cookie", "sp=p1; path=/login"); }
                 if (path == "/moved") { resp.StatusCode = 302; resp.RedirectLocation = "/target"; }
                 if (path == "/missing") { resp.StatusCode = 404; body = Encoding.UTF8.GetBytes("no such page"); }
                 else if (path == "/image")
@@ -122,6 +122,7 @@ namespace GarlaVan.Tests
         {
             Assert.StartsWith("GET /login", Encoding.UTF8.GetString(HttpService.SendGetRequest(url + "login")));
             Assert.Equal("s123", HttpService.GetCookie("sid").Value);
+            Assert.Equal("p1", HttpService.GetCookie("sp").Value);   // path below the root
             Assert.Null(HttpService.GetCookie("none"));
             Assert.Equal("POST /echo|application/x-www-form-urlencoded; charset=UTF-8|sid=s123|||a=%E5%80%BC",
                 Encoding.UTF8.GetString(HttpService.SendPostRequest(url + "echo", "a=%E5%80%BC")));
