@@ -333,11 +333,7 @@ namespace GarlaVan
             // at the origin, then rotated, then moved back to center.
             Matrix mtrx = new Matrix();
 
-            //get a new rotated rectangle
-
-            RectangleF rectf = GetRotatedBounds(rect, center, angle);
-
-            // create enough space for our rotated rectangle
+            // a canvas of the source's size
 
             Bitmap destBmp = new Bitmap(bmp.Width, bmp.Height);
 
@@ -377,85 +373,6 @@ namespace GarlaVan
             return destBmp;
         }
 
-
-        /// <summary>
-        /// Rotates the four corners of bounds by angle about center and returns the axis-aligned
-        /// box around them. For example, a 100 by 40 rectangle turned 90 degrees about (50, 20)
-        /// gives left 30, top -30, width 40 and height 100.
-        /// </summary>
-        private RectangleF GetRotatedBounds(Rectangle bounds, Point center, float angle)
-        {
-            // create empty points
-
-            PointF[] points = new PointF[4];
-
-            // create point for each corner of rectangle
-
-            points[0] = new PointF((float)bounds.X, (float)bounds.Y);
-
-            points[1] = new PointF((float)(bounds.Width + bounds.X), (float)bounds.Y);
-
-            points[2] = new PointF((float)bounds.X, (float)(bounds.Height + bounds.Y));
-
-            points[3] = new PointF((float)(bounds.Width + bounds.X), (float)(bounds.Height + bounds.Y));
-
-            // create matrix to handle calulations
-
-            Matrix mat = new Matrix();
-
-            // move to center of location
-
-            mat.RotateAt(angle, center);
-
-            // apply to our matrix
-
-            mat.TransformPoints(points);
-
-            // Starting from the extremes lets the first corner set every edge; float.MinValue is
-            // the most negative float.
-            float left = float.MaxValue;
-
-            float right = float.MinValue;
-
-            float top = float.MaxValue;
-
-            float bottom = float.MinValue;
-
-            for (int i = 0; i < 4; i++)
-            {
-                // adjust our values if needed
-
-                if (points[i].X < left)
-
-                    left = points[i].X;
-
-                if (points[i].X > right)
-
-                    right = points[i].X;
-
-                if (points[i].Y < top)
-
-                    top = points[i].Y;
-
-                if (points[i].Y > bottom)
-
-                    bottom = points[i].Y;
-
-            }
-
-
-
-            // make our new rectangle
-
-            RectangleF boundingBox = new RectangleF(left, top, right - left, bottom - top);
-
-
-
-            // return it
-
-            return boundingBox;
-
-        }
 
         /// <summary>
         /// Fills length characters from the ASCII range of the chosen mode. Next's upper bound is

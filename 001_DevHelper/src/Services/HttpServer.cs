@@ -33,14 +33,7 @@ namespace DevHelper.Services
 
         public override void OnPost(HttpRequest request, HttpResponse response)
         {
-            if (!IsLocal(request))
-            {
-                response.StatusCode = "403";
-                response.StatusDescription = "Please use this software locally.";
-                response.SetContent("<!DOCTYPE html><html><head><meta charset=\"UTF-8\"></head><body>请在本机使用此软件.</body></html>", Encoding.UTF8);
-                response.Send();
-                return;
-            }
+            if (RefuseForeign(request, response)) return;
             string str = Route(request, response);
             response.Headers["Server"] = "DaHttpServer";
             response.SetContent(str);
@@ -57,14 +50,7 @@ namespace DevHelper.Services
             String filename = request.URL;
             filename = filename.Replace("/", "\\").Replace("\\..", "").TrimStart('\\');
 
-            if (!IsLocal(request))
-            {
-                response.StatusCode = "403";
-                response.StatusDescription = "Please use this software locally.";
-                response.SetContent("<!DOCTYPE html><html><head><meta charset=\"UTF-8\"></head><body>请在本机使用此软件.</body></html>", Encoding.UTF8);
-                response.Send();
-                return;
-            }
+            if (RefuseForeign(request, response)) return;
 
             if (filename.IndexOf("?") != -1)
             {
@@ -115,13 +101,21 @@ namespace DevHelper.Services
         { }
 
         /// <summary>
-        /// 是否本机请求：Host 的主机名恰为 Constants.Domain 或 127.0.0.1，且客户端地址为 127.0.0.1
+        /// 非本机请求答 403 并返回 true：本机请求的 Host 主机名恰为 Constants.Domain 或 127.0.0.1，且客户端地址为 127.0.0.1
         /// </summary>
-        private static bool IsLocal(HttpRequest request)
+        private static bool RefuseForeign(HttpRequest request, HttpResponse response)
         {
             string host = request.UserHost.Split(':')[0];
-            return (host.Equals(Constants.Domain, StringComparison.OrdinalIgnoreCase) || host == "127.0.0.1")
-                && request.UserAddress.IndexOf("127.0.0.1") != -1;
+            if ((host.Equals(Constants.Domain, StringComparison.OrdinalIgnoreCase) || host == "127.0.0.1")
+                && request.UserAddress.IndexOf("127.0.0.1") != -1)
+            {
+                return false;
+            }
+            response.StatusCode = "403";
+            response.StatusDescription = "Please use this software locally.";
+            response.SetContent("<!DOCTYPE html><html><head><meta charset=\"UTF-8\"></head><body>请在本机使用此软件.</body></html>", Encoding.UTF8);
+            response.Send();
+            return true;
         }
 
         #region 自定义Servlet处理 

@@ -107,8 +107,6 @@ namespace DevHelper.Threads
                         stw.Write(by,0,i);
                         i = str.Read(by, 0, by.Length);
                     }
-                    stw.Close();
-                    str.Close();
                 }
                 return true;
             }
