@@ -138,16 +138,16 @@ namespace GarlaVan
 
             // One full sine period spans this length, which is the axis the position is measured
             // along, not the axis the pixel moves on.
-            double dBaseAxisLen = bXDir ? (double)destBmp.Height : (double)destBmp.Width;
+            double dBaseAxisLen = bXDir ? destBmp.Height : destBmp.Width;
 
             for (int i = 0; i < destBmp.Width; i++)
             {
                 for (int j = 0; j < destBmp.Height; j++)
                 {
                     double dx = 0;
-                    dx = bXDir ? (Math.PI * 2 * (double)j) / dBaseAxisLen : (Math.PI * 2 * (double)i) / dBaseAxisLen;
+                    dx = bXDir ? (Math.PI * 2 * j) / dBaseAxisLen : (Math.PI * 2 * i) / dBaseAxisLen;
                     dx += dPhase;
-                    double dy = Math.Sin((double)dx);
+                    double dy = Math.Sin(dx);
 
                     int nOldX = 0, nOldY = 0;
                     // The cast truncates toward zero, so any offset smaller than one pixel becomes
@@ -215,7 +215,7 @@ namespace GarlaVan
                 g.DrawString(code[i].ToString(),
                     fts[mm],
                     Brushes.White,
-                    (float)i * (fontSize + padding),
+                    i * (fontSize + padding),
                     0f);
 
                 if (chaos)
@@ -294,9 +294,9 @@ namespace GarlaVan
                     // An even draw yields a digit from number / 2 % 10, and an odd draw a capital
                     // letter from number / 2 % 26. For example, 1234 gives '7' and 27 gives 'N'.
                     if (number % 2 == 0)
-                        code = (char)('0' + (char)(number / 2 % 10));
+                        code = (char)('0' + number / 2 % 10);
                     else
-                        code = (char)('A' + (char)(number / 2 % 26));
+                        code = (char)('A' + number / 2 % 26);
 
                     checkCode += code.ToString();
                 }
@@ -349,7 +349,7 @@ namespace GarlaVan
 
             // translate to center of image
 
-            mtrx.Translate((float)center.X, (float)center.Y);
+            mtrx.Translate(center.X, center.Y);
 
             // rotate image
 
@@ -460,8 +460,8 @@ namespace GarlaVan
 
             float fFontWidth = (float)(fontSize + 10) * 1.2f;
 
-            int left = Convert.ToInt32(5.0f);
-            int top = Convert.ToInt32(5.0f);
+            int left = 5;
+            int top = 5;
             Bitmap originalBmp = null;
 
             Graphics graph = null;
@@ -498,7 +498,7 @@ namespace GarlaVan
 
                 //创建按规定大小位图（24 位：Mono 的 GDI+ 不能在 16 位位图上绘图）
 
-                fixedSizeBmp = new Bitmap((int)width, (int)height, PixelFormat.Format24bppRgb);
+                fixedSizeBmp = new Bitmap(width, height, PixelFormat.Format24bppRgb);
                 //创建图形
                 fixedGraph = Graphics.FromImage(fixedSizeBmp);
                 //绘制原始图像
@@ -512,10 +512,10 @@ namespace GarlaVan
                 int iOffsetY = height / 5;
                 // Both stops are white, so the fill is plain white at any angle rnd picks.
                 LinearGradientBrush brush2 = new LinearGradientBrush(
-                                    new Rectangle(0, 0, (int)fixedSizeBmp.Width + iOffset, (int)(fixedSizeBmp.Height + iOffsetY)),
+                                    new Rectangle(0, 0, fixedSizeBmp.Width + iOffset, fixedSizeBmp.Height + iOffsetY),
                            Color.White,
                         Color.White,
-                         (float)(rnd.Next(60, 120)));
+                         rnd.Next(60, 120));
                 fixedGraph.FillRectangle(brush2, new Rectangle(0, 0, fixedSizeBmp.Width + iOffset, fixedSizeBmp.Height + iOffsetY));
                 // The original image, with the text, goes over the fill and is then twisted.
                 fixedGraph.DrawImage(originalBmp, new Point(0, 0));

@@ -27,7 +27,7 @@ namespace GarlaVan
         /// </summary>
         public static long FromDateTime(DateTime dateTime)
         {
-            TimeSpan ts = (TimeSpan)(dateTime - timeStampStartTime);
+            TimeSpan ts = dateTime - timeStampStartTime;
             // The cast drops any fraction of a millisecond.
             long timestamp = (long)ts.TotalMilliseconds;
             return timestamp;

@@ -241,7 +241,7 @@ namespace DevHelper.Handler
                                 string path = sfd.FileName;
                                 if (hr.ResultByte != null)
                                 {
-                                    byte[] rs = (byte[])hr.ResultByte;
+                                    byte[] rs = hr.ResultByte;
                                     System.IO.FileStream fstream = new System.IO.FileStream(path, System.IO.FileMode.Create);
                                     fstream.Write(rs, 0, rs.Length);
                                     fstream.Close();

@@ -59,13 +59,13 @@ namespace DevHelper.Threads
                 int num = 0;
                 foreach (JObject item in arr)
                 {
-                    string realurl = ((object)item["url"]).ToString();
-                    string dir = ((object)item["dirpath"]).ToString();
+                    string realurl = item["url"].ToString();
+                    string dir = item["dirpath"].ToString();
                     if (!dir.StartsWith("/"))
                     {
                         dir = "/" + dir;
                     }
-                    string md5 = ((object)item["md5"]).ToString();
+                    string md5 = item["md5"].ToString();
 
                     string path = Constants.WorkDir + dir;
                     if (!IsUnderWorkDir(path))
@@ -189,8 +189,8 @@ namespace DevHelper.Threads
             int count = 0;
             foreach (JObject item in list)
             {
-                string realurl = ((object)item["url"]).ToString();
-                string dir = ((object)item["dirpath"]).ToString();
+                string realurl = item["url"].ToString();
+                string dir = item["dirpath"].ToString();
                 if (!dir.StartsWith("/")) {
                     dir = "/" + dir;
                 }
@@ -198,7 +198,7 @@ namespace DevHelper.Threads
                 {
                     count++;
                     Console.WriteLine("=1==>" + path);
-                    string md5 = ((object)item["md5"]).ToString();
+                    string md5 = item["md5"].ToString();
                     string localpath = Constants.WorkDir + dir;
                     if (!IsUnderWorkDir(localpath))
                     {

@@ -102,7 +102,7 @@ namespace DevHelper.Threads
                     int i= str.Read(by,0,by.Length);
                     while (i > 0)
                     {
-                        totalDownloadByte = (long)i + totalDownloadByte;
+                        totalDownloadByte = i + totalDownloadByte;
                         Application.DoEvents();
                         stw.Write(by,0,i);
                         i = str.Read(by, 0, by.Length);

@@ -57,13 +57,13 @@ namespace DevHelper.Threads
                 int num = 0;
                 foreach (JObject item in arr)
                 {
-                    string realurl = ((object)item["url"]).ToString();
-                    string dir = ((object)item["dirpath"]).ToString();
+                    string realurl = item["url"].ToString();
+                    string dir = item["dirpath"].ToString();
                     if (!dir.StartsWith("/"))
                     {
                         dir = "/" + dir;
                     }
-                    string md5 = ((object)item["md5"]).ToString();
+                    string md5 = item["md5"].ToString();
 
                     string path = Constants.WorkDir + dir;
                     if (!IsUnderWorkDir(path))

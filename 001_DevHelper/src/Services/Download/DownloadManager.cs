@@ -54,7 +54,7 @@ namespace DevHelper.Services.Download
                 }
                 downloadStopwatch.Stop();
                 var downloadedFile = new FileInfo(fileName);
-                double bytesPerMillisecond = downloadedFile.Length / (double)downloadStopwatch.Elapsed.TotalMilliseconds;
+                double bytesPerMillisecond = downloadedFile.Length / downloadStopwatch.Elapsed.TotalMilliseconds;
                 result = true;
             }
             catch   
