@@ -14,8 +14,6 @@ namespace DevHelper.Services.Servlet
     [HttpUrl("/siten")]
     public class UserNavigationServlet : BaseServlet
     {
-        public object HttpUittiy { get; private set; }
-
         [HttpUrl("/loadList")]
         public Response LoadList(HttpRequest request, HttpResponse response)
         {
