@@ -74,9 +74,7 @@ namespace GarlaVan
             // The string is sent as UTF-8 bytes, so the caller must supply form fields that are
             // already URL-encoded.
             req.SetBody(Encoding.UTF8.GetBytes(body));
-            byte[] raw = req.GetResponse(url, "UTF-8", false, CookiesContainer);
-
-            return raw;
+            return req.GetResponse(url, "UTF-8", false, CookiesContainer);
         }
 
 

@@ -144,16 +144,14 @@ namespace GarlaVan
             {
                 for (int j = 0; j < destBmp.Height; j++)
                 {
-                    double dx = 0;
-                    dx = bXDir ? (Math.PI * 2 * j) / dBaseAxisLen : (Math.PI * 2 * i) / dBaseAxisLen;
+                    double dx = bXDir ? (Math.PI * 2 * j) / dBaseAxisLen : (Math.PI * 2 * i) / dBaseAxisLen;
                     dx += dPhase;
                     double dy = Math.Sin(dx);
 
-                    int nOldX = 0, nOldY = 0;
                     // The cast truncates toward zero, so any offset smaller than one pixel becomes
                     // no shift.
-                    nOldX = bXDir ? i + (int)(dy * dMultValue) : i;
-                    nOldY = bXDir ? j : j + (int)(dy * dMultValue);
+                    int nOldX = bXDir ? i + (int)(dy * dMultValue) : i;
+                    int nOldY = bXDir ? j : j + (int)(dy * dMultValue);
 
                     Color color = srcBmp.GetPixel(i, j);
                     // Pixels pushed past an edge are dropped, and spots that no pixel reaches keep
@@ -205,15 +203,12 @@ namespace GarlaVan
 
             g.FillRectangle(lgbrsh, new Rectangle(0, 0, baseMap.Width, baseMap.Height));
 
-            string str;
-
             for (int i = 0; i < code.Length; i++)
             {
                 // Index into fts, which holds one font for each name in Fonts.
-                str = r.Next(fonts.Length).ToString();
-                int mm = Convert.ToInt32(str);
+                int fontIndex = r.Next(fonts.Length);
                 g.DrawString(code[i].ToString(),
-                    fts[mm],
+                    fts[fontIndex],
                     Brushes.White,
                     i * (fontSize + padding),
                     0f);
@@ -306,9 +301,7 @@ namespace GarlaVan
                 for (int i = 0; i < codeLen; i++)
                 {
                     // Each character is picked on its own, so characters may repeat.
-                    string ret = codeSerial[next(codeSerial.Length)] + "";
-
-                    checkCode += ret;
+                    checkCode += codeSerial[next(codeSerial.Length)];
                 }
             }
             currCode = checkCode;
@@ -457,8 +450,6 @@ namespace GarlaVan
             // Only the gradient angle and the twist amplitude come from seed; the string comes
             // from GenerateRandomString's own time-seeded generator.
             Random rnd = new Random(seed);
-
-            float fFontWidth = (float)(fontSize + 10) * 1.2f;
 
             int left = 5;
             int top = 5;

@@ -19,18 +19,15 @@ namespace GarlaVan
         {
             // 86,400,000 gives midnight one day after the epoch, and negative values land before
             // it.
-            DateTime dt = timeStampStartTime.AddMilliseconds(timeStamp);
-            return dt;
+            return timeStampStartTime.AddMilliseconds(timeStamp);
         }
         /// <summary>
         /// 日期转换成Unix时间戳
         /// </summary>
         public static long FromDateTime(DateTime dateTime)
         {
-            TimeSpan ts = dateTime - timeStampStartTime;
             // The cast drops any fraction of a millisecond.
-            long timestamp = (long)ts.TotalMilliseconds;
-            return timestamp;
+            return (long)(dateTime - timeStampStartTime).TotalMilliseconds;
         }
         /// <summary>
         /// 格式化时间yyyy-MM-dd HH:mm:ss

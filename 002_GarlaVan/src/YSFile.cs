@@ -381,7 +381,7 @@ namespace GarlaVan
             {
                 try
                 {
-                    DirectoryInfo info = Directory.CreateDirectory(dir);
+                    Directory.CreateDirectory(dir);
                     return true;
                 }
                 catch (System.Exception ex)

@@ -36,8 +36,7 @@ namespace DevHelper.Handler
 
         public void close(CefCmd client, string data)
         {
-            Process tmp = Process.GetCurrentProcess();
-            tmp.Kill();
+            Process.GetCurrentProcess().Kill();
         }
 
         public void min(CefCmd client, string data)

@@ -54,12 +54,10 @@ namespace DevHelper.Services
 
             if (filename.IndexOf("?") != -1)
             {
-                string paraString = filename.Substring(filename.IndexOf("?") + 1);
                 filename = filename.Substring(0, filename.IndexOf("?"));
             }
             if (filename.IndexOf("#") != -1)
             {
-                string trueUrl = filename.Substring(filename.IndexOf("#") + 1);
                 filename = filename.Substring(0, filename.IndexOf("#"));
             }
 
@@ -177,7 +175,6 @@ namespace DevHelper.Services
             }
             if (url.IndexOf("#") != -1)
             {
-                string trueUrl = url.Substring(url.IndexOf("#") + 1);
                 url = url.Substring(0, url.IndexOf("#"));
             }
             if (HAND_DICT.ContainsKey(key))

@@ -38,10 +38,9 @@ namespace DevHelper.Threads
             object data = null;
             JObject param = new JObject();
             param.Add("appId", funcId);
-            JObject para = param;
             if (ffd == null)
             {
-                data = HttpHelper.Post("/appFiles/get", para, 3000, 3000).response.rtn["data"];
+                data = HttpHelper.Post("/appFiles/get", param, 3000, 3000).response.rtn["data"];
                 if (data != null)
                 {
                     AddFuncFileData(funcId, data);

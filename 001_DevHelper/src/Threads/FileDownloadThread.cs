@@ -95,14 +95,10 @@ namespace DevHelper.Threads
                 using (Stream str= r.GetResponseStream())
                 using (Stream stw = new FileStream(Filename, FileMode.Create))
                 {
-                    long totalLength = r.ContentLength;
-                    long totalDownloadByte = 0;
-
                     byte[] by= new byte[1024];
                     int i= str.Read(by,0,by.Length);
                     while (i > 0)
                     {
-                        totalDownloadByte = i + totalDownloadByte;
                         Application.DoEvents();
                         stw.Write(by,0,i);
                         i = str.Read(by, 0, by.Length);

@@ -24,19 +24,16 @@ namespace DevHelper.Services.Servlet
 
             JObject result = JsonConvert.DeserializeObject<JObject>(CommonUtils.Unicode4ToText( EEApi.CSharpVBPost(jsonParam.ToString(Formatting.None))));
             if(CommonUtils.ObjectToBool(result["conversionOk"])) {
-                JToken temp = result["convertedCode"];
-                rtn.Ok("000000", "success").SetData( CommonUtils.ObjectToString(temp));
+                rtn.Ok("000000", "success").SetData( CommonUtils.ObjectToString(result["convertedCode"]));
             }
             else
             {
                 if(result["errorMessage"]!=null)
                 {
-                    JToken temp = result["errorMessage"];
-                    rtn.Ok("000000", "success").SetData(CommonUtils.ObjectToString(temp));
+                    rtn.Ok("000000", "success").SetData(CommonUtils.ObjectToString(result["errorMessage"]));
                 }else if(result["Message"] != null)
                 {
-                    JToken temp = result["Message"];
-                    rtn.No("999999", "error").message= CommonUtils.ObjectToString(temp);
+                    rtn.No("999999", "error").message= CommonUtils.ObjectToString(result["Message"]);
                 }
             }
             
