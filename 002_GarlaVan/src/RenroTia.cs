@@ -43,7 +43,7 @@ namespace GarlaVan
         {
             // In a UTC+8 zone the epoch becomes 08:00 local, so subtracting it from a local time
             // gives the UTC-based count.
-            System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
+            System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(timeStampStartTime);
             return (long)(time - startTime).TotalMilliseconds;
         }
         /// <summary>

@@ -170,7 +170,7 @@ namespace GarlaVan
                         //创建文件
 
                         int size = 2048;
-                        byte[] data = new byte[2048];
+                        byte[] data = new byte[size];
                         while (true)
                         {
                             // Reads from the current entry only. A result of 0 marks the end of
