@@ -230,9 +230,9 @@ namespace DevHelper.Threads
                     int serverIndex = new Random(DateTime.Now.Second).Next(0, senders.Length);
                     string serverLogin = senders[serverIndex];
                     string new_sender = serverLogin.Substring(0, serverLogin.IndexOf("----"));
-                    string new_sender_eword = serverLogin.Substring(serverLogin.IndexOf("----") + 4);
+                    string new_sender_password = serverLogin.Substring(serverLogin.IndexOf("----") + 4);
 
-                    EmailUtils.SendEmail(etype, new_sender, new_sender_eword, receiver, title, content);
+                    EmailUtils.SendEmail(etype, new_sender, new_sender_password, receiver, title, content);
                     Thread.Sleep(500);
                 }
             }

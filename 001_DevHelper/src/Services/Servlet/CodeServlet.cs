@@ -14,7 +14,7 @@ namespace DevHelper.Services.Servlet
     public class CodeServlet : BaseServlet
     {
         [HttpUrl("/cvb")]
-        public Response Vecode(HttpRequest request, HttpResponse response)
+        public Response ConvertCode(HttpRequest request, HttpResponse response)
         {
             Response rtn = new Response();
 
