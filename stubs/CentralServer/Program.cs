@@ -3,7 +3,7 @@
  * on 127.0.0.1. POST <path> with a JSON body goes to CentralApi; POST /converter answers the code converter
  * (no C#<->VB conversion here); GET /files/<appId>/<path> serves the --files folder; GET /getnewest2_7_18.do
  * and /update/<file> serve the --updates folder; /ws?token= is the WebSocket that kicks out an account's
- * earlier connection. Each request line is logged to stdout.
+ * earlier connection. Each request line is logged to stdout; each answer closes its connection.
  *   mono CentralServer.exe --port 10201 [--files DIR] [--updates DIR] [--user account:password:name]...
  */
 using System;
@@ -166,6 +166,7 @@ namespace CentralServer
         {
             res.StatusCode = status;
             res.ContentType = contentType;
+            res.KeepAlive = false;
             res.ContentLength64 = bytes.Length;
             res.OutputStream.Write(bytes, 0, bytes.Length);
         }
