@@ -27,9 +27,14 @@ namespace DevHelper.Tests
             Assert.False(AppHost.OnUi(() => AppHost.Form.Visible));
             Assert.Equal("办公神器 v1.4", AppHost.ItemText("办公神器vToolStripMenuItem"));
             Assert.Equal("立即登录", AppHost.ItemText("user_tool"));
-            string time = AppHost.ItemText("服务器时间ToolStripMenuItem");
-            DateTime shown = DateTime.ParseExact(DateTime.Now.Year + "-" + time, "yyyy-MM-dd HH:mm:ss", null);
-            Assert.True(Math.Abs((shown - DateTime.Now).TotalSeconds) < 60, time);
+            // The clock counts from the epoch until the server's /api/time answers, which may come after the home page opens.
+            string time = null;
+            Assert.True(AppHost.WaitFor(() =>
+            {
+                time = AppHost.ItemText("服务器时间ToolStripMenuItem");
+                DateTime shown = DateTime.ParseExact(DateTime.Now.Year + "-" + time, "yyyy-MM-dd HH:mm:ss", null);
+                return Math.Abs((shown - DateTime.Now).TotalSeconds) < 60;
+            }), time);
             Assert.True(AppHost.WaitFor(() => AppHost.ItemText("服务器时间ToolStripMenuItem") != time, 5000));
         }
 
